@@ -1,0 +1,23 @@
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.EditorInput;
+using Autodesk.AutoCAD.Geometry;
+using Autodesk.AutoCAD.GraphicsSystem;
+using System;
+using System.Collections;
+
+namespace braraVia.AutoCAD
+{
+    public class PolygonAreaCollections : Hashtable
+    {
+        public double this[ObjectId oObj]
+        {
+            get
+            {
+                if (ContainsKey(oObj))
+                    return Convert.ToDouble(base[oObj]);
+                else
+                    return 0;
+            }
+        }
+    }
+}
