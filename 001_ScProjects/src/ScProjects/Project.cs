@@ -1,6 +1,5 @@
 using System;
 
-using braraVia.Components.Dialogs;
 using braraVia.Common;
 using braraVia.Properties;
 

@@ -3,7 +3,6 @@ using System.IO;
 using System.Windows.Forms;
 using System.Collections.Generic;
 
-using braraVia.Components.Dialogs;
 using braraVia.Common;
 using braraVia.Properties;
 
@@ -315,7 +314,7 @@ namespace braraVia.StadtCAD
 				folders.Dokumentation = iniFile.ReadValue(sIniKey, sEntryPre + "03");
 				folders.Verfahren = iniFile.ReadValue(sIniKey, sEntryPre + "04");
 				folders.JPG_PDF = iniFile.ReadValue(sIniKey, sEntryPre + "05");
-				folders.Plot = iniFile.ReadValue(sIniKey, sEntryPre + "01");
+				folders.Plot = iniFile.ReadValue(sIniKey, sEntryPre + "06");
 			}
 
 			return folders;
