@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 
 namespace braraVia.Common
 {
@@ -17,6 +18,24 @@ namespace braraVia.Common
 				int nValue;
 				return int.TryParse(oValue.ToString().Trim(), out nValue) ? nValue : 0;
 			}
+		}
+
+		public static bool IsEven(int nValue)
+		{
+			return nValue % 2 == 0;
+		}
+
+		/// <summary>
+		/// The fractional part of a value.
+		/// </summary>
+		public static double GetRemainder(double dValue)
+		{
+			return dValue - Math.Truncate(dValue);
+		}
+
+		public static Image RessourceImage(Icon oIcon)
+		{
+			return oIcon == null ? null : oIcon.ToBitmap();
 		}
 	}
 }

@@ -47,5 +47,11 @@ namespace braraVia.Common
 			using (RegistryKey key = Registry.CurrentUser.OpenSubKey(SubKeyName(strSubKey)))
 				return key == null ? null : key.GetValue(strName);
 		}
+
+		public static void ScSubKeyValueSet(string strSubKey, string strName, object oValue)
+		{
+			using (RegistryKey key = Registry.CurrentUser.CreateSubKey(SubKeyName(strSubKey)))
+				key.SetValue(strName, oValue);
+		}
 	}
 }

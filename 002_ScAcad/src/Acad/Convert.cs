@@ -682,7 +682,7 @@ namespace braraVia.AutoCAD
         /// Add a Lisp list definition/directive to a ResultBuffer
         /// </summary>
         /// <param name="rb"></param>
-        public static void ListBegin(Autodesk.AutoCAD.DatabaseServices.ResultBuffer rb)
+        public static void ListBegin(this Autodesk.AutoCAD.DatabaseServices.ResultBuffer rb)
         {
             rb.Add(new TypedValue((int)LispDataType.ListBegin)); //Start of list!
         }
@@ -698,7 +698,7 @@ namespace braraVia.AutoCAD
         /// Add a Lisp list definition/directive to a ResultBuffer
         /// </summary>
         /// <param name="rb"></param>
-        public static void ListEnd(ResultBuffer rb)
+        public static void ListEnd(this ResultBuffer rb)
         {
             rb.Add(new TypedValue((int)LispDataType.ListEnd)); //End of list!
         }

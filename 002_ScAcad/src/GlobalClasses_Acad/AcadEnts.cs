@@ -667,7 +667,7 @@ namespace braraVia.AutoCAD
     public static class AcadApp
         {
         private static double GetAcadRel()
-            { return Convert.ToDouble(_AcadVer); }
+            { return System.Convert.ToDouble(_AcadVer); }
 
         #region internals
         private static string _AcadKey = HostApplicationServices.Current.RegistryProductRootKey;

@@ -17,7 +17,7 @@ namespace braraVia.Controls
         /// <summary>
         /// Gibt die Objektbeschreibungen an die im Profil vordefiniert sind
         /// </summary>
-        public ObjectProfile Profile { get { return _Profile; } set { if (!_IsInit) LoadObjectProfile(value); } }
+        public ObjectProfile Profile { get { return _Profile; } set { if (_IsInit) LoadObjectProfile(value); } }
         /// <summary>
         /// Übergibt die zum Katalog zugehörigen Datenbankobjekte
         /// </summary>

@@ -137,7 +137,7 @@ namespace braraVia.AutoCAD
                 object oLayerDlgMode = SysVar.Get("LAYERDLGMODE");
                 if (oLayerDlgMode != null)
                 {
-                    nLayerDlgMode = Convert.ToInt32(oLayerDlgMode);
+                    nLayerDlgMode = System.Convert.ToInt32(oLayerDlgMode);
                     if (nLayerDlgMode != 0) SysVar.Set("LAYERDLGMODE", 0);
                 }
                 Lisp.StartCmd("_CLASSICLAYER", true);

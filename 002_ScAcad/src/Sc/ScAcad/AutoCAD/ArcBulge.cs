@@ -20,7 +20,7 @@ namespace braraVia.AutoCAD
             double nBulge = Math.Tan((nEndAngle - nStartAngle) / 4);
             return nBulge * (isClockwise ? -1.0 : 1.0);
         }
-        public static double GetBulge(Point3d ptStart, Point3d ptEnd, Curve oCurve)
+        public static double GetBulge(this Point3d ptStart, Point3d ptEnd, Curve oCurve)
         {
             Point3d ptMid = Points.Mid(ptStart, ptEnd);
             Point3d ptArc = oCurve.GetClosestPointTo(ptMid, false);
@@ -42,7 +42,7 @@ namespace braraVia.AutoCAD
             if (nStartAngle > nEndAngle) nStartAngle -= Math.PI * 2.0;
             return Math.Tan((nEndAngle - nStartAngle) / 4) * (oArc.Normal.Z < 0 ? -1.0 : 1.0);
         }
-        public static double GetBulge(Arc oArc)
+        public static double GetBulge(this Arc oArc)
         {
             double nStartAngle = oArc.StartAngle;
             double nEndAngle = oArc.EndAngle;

@@ -4,7 +4,7 @@ using Autodesk.AutoCAD.GraphicsInterface;
 using Autodesk.AutoCAD.Runtime;
 using System.Collections.Generic;
 using System.Linq;
-using View = braraVia.AutoCAD.Helpers;
+using View = braraVia.AutoCAD.View;
 
 
 namespace braraVia.AutoCAD

@@ -9,7 +9,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using View = braraVia.AutoCAD.Helpers;
+using View = braraVia.AutoCAD.View;
 
 
 namespace braraVia.AutoCAD

@@ -8,7 +8,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using View = braraVia.AutoCAD.Helpers;
+using View = braraVia.AutoCAD.View;
 
 /// <summary>
 /// Displays transient markers with dynamic zoom update.

@@ -14,7 +14,7 @@ namespace braraVia.AutoCAD
             get
             {
                 if (ContainsKey(oObj))
-                    return Convert.ToDouble(base[oObj]);
+                    return System.Convert.ToDouble(base[oObj]);
                 else
                     return 0;
             }

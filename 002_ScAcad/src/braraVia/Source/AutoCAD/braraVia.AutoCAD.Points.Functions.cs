@@ -407,7 +407,7 @@ namespace braraVia.AutoCAD {
         #endregion
 
         #region 3d
-        public static Point3d Mid(Point3dCollection lstPoints) {
+        public static Point3d Mid(this Point3dCollection lstPoints) {
             double reaSumX = 0;
             double reaSumY = 0;
             double reaSumZ = 0;
@@ -419,7 +419,7 @@ namespace braraVia.AutoCAD {
             }
             return new Point3d(reaSumX / nCount, reaSumY / nCount, reaSumZ/nCount);
         }
-        public static Point3d Mid(Point3d ptP1, Point3d ptP2) {
+        public static Point3d Mid(this Point3d ptP1, Point3d ptP2) {
             return new Point3d((ptP1.X + ptP2.X) * 0.5, (ptP1.Y + ptP2.Y) * 0.5, (ptP1.Z + ptP2.Z) * 0.5);
         }
         public static Point3d Mid(double xMin, double yMin, double zMin, double xMax, double yMax, double zMax) {
@@ -476,7 +476,7 @@ namespace braraVia.AutoCAD {
 
         #region To2d
 
-        public static Point2d To2d(Point3d oPoint) {
+        public static Point2d To2d(this Point3d oPoint) {
             return new Point2d(oPoint.X, oPoint.Y);
         }
         public static Point2dCollection To2d(Point3dCollection lstPoints) {
@@ -488,7 +488,7 @@ namespace braraVia.AutoCAD {
 
         #region To3d
 
-        public static Point3d To3d(Point2d oPoint, double nNewHeight = 0.0) {
+        public static Point3d To3d(this Point2d oPoint, double nNewHeight = 0.0) {
             return new Point3d(oPoint.X, oPoint.Y, nNewHeight);
         }
         public static Point3dCollection To3d(Point2dCollection lstPoints, double nNewHeight = 0.0) {

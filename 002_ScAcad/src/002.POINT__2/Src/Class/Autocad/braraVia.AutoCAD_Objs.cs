@@ -473,7 +473,7 @@ namespace braraVia.AutoCAD
         public static Transparency TransparencyFromPercentage(int nVal)
         {
             byte nRetVal;
-            nRetVal = Convert.ToByte(Math.Truncate(255 * (100-nVal) / 100.0));
+            nRetVal = System.Convert.ToByte(Math.Truncate(255 * (100-nVal) / 100.0));
             return new Transparency(nRetVal);
         }
 

@@ -1,6 +1,5 @@
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
-using braraVia.AutoCAD.Internal;
 using System;
 using System.Collections.Generic;
 
@@ -82,7 +81,7 @@ namespace braraVia.AutoCAD
             }
             else
             {
-                Int32 _Count = Convert.ToInt32(oPline.EndParam);
+                Int32 _Count = System.Convert.ToInt32(oPline.EndParam);
                 if (nIndex < _Count)
                 {
                     _Start = oPline.GetPointAtParameter(nIndex);
@@ -412,7 +411,7 @@ namespace braraVia.AutoCAD
             {
                 if (IsArc)
                 {
-                    Int32 nPointsNeeded = Math.Abs(Convert.ToInt32(Math.Round(ArcAngle / nAngDif, 0))) + 1;
+                    Int32 nPointsNeeded = Math.Abs(System.Convert.ToInt32(Math.Round(ArcAngle / nAngDif, 0))) + 1;
                     PointOnCurve3d[] aPts;
                     if (nPointsNeeded >= 2 && (aPts = Arc3d.GetSamplePoints(nPointsNeeded)) != null && aPts.Length > 2)
                     {
