@@ -16,6 +16,7 @@ namespace braraVia.Properties
 		}
 
 		internal static Icon icoArc => Blank;
+		internal static Icon icoArc3P => Blank;
 		internal static Icon icoArcBulge => Blank;
 		internal static Icon icoArcFillet => Blank;
 		internal static Icon icoArcLine => Blank;

@@ -93,7 +93,7 @@ namespace braraVia.AutoCAD
       {
         str = ex.Message;
       }
-      catch (Exception ex)
+      catch (System.Exception ex)
       {
         str = ex.Message;
       }

@@ -336,7 +336,7 @@ namespace braraVia.AutoCAD
                     }
                     lstEntries.Clear();
                 }
-                catch (Exception er)
+                catch (System.Exception er)
                 {
                     string strERS = er.Message;
                 }
