@@ -12,12 +12,15 @@ namespace Autodesk.AutoCAD.ApplicationServices
     {
         private readonly List<Document> _Docs = new List<Document>();
         private Document _Active;
-        internal DocumentCollection() { }
         public int Count => _Docs.Count;
         public Document MdiActiveDocument
         {
-            get { return _Active; }
-            set { _Active = value; HostApplicationServices.WorkingDatabase = value?.Database; }
+            get => _Active;
+            set
+            {
+                _Active = value;
+                HostApplicationServices.WorkingDatabase = value?.Database;
+            }
         }
         public Document GetDocument(Database db) => _Docs.Find(oDoc => oDoc.Database == db);
         public IEnumerator GetEnumerator() => _Docs.GetEnumerator();
@@ -67,18 +70,18 @@ namespace Autodesk.AutoCAD.ApplicationServices
     }
     public sealed class DocumentLock : IDisposable
     {
-        internal DocumentLock() { }
-        public void Dispose() { }
+        public void Dispose()
+        {
+        }
     }
     public delegate void DocumentBeginCloseEventHandler(object sender, DocumentBeginCloseEventArgs e);
     public sealed class DocumentBeginCloseEventArgs : EventArgs
     {
-        internal DocumentBeginCloseEventArgs() { }
     }
     public delegate void CommandEventHandler(object sender, CommandEventArgs e);
     public sealed class CommandEventArgs : EventArgs
     {
-        internal CommandEventArgs(string globalCommandName) { GlobalCommandName = globalCommandName; }
+        internal CommandEventArgs(string globalCommandName) => GlobalCommandName = globalCommandName;
         public string GlobalCommandName { get; }
     }
 }

@@ -3,7 +3,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 {
     public class HostApplicationServices
     {
-        protected HostApplicationServices() { }
         public static HostApplicationServices Current { get; } = new HostApplicationServices();
         public static Database WorkingDatabase { get; set; }
         public virtual string RegistryProductRootKey => @"Software\Autodesk\AutoCAD\R" + ApplicationServices.Application.Release + @"\ACAD-A001:407";

@@ -18,7 +18,7 @@ namespace Autodesk.AutoCAD.EditorInput
         private Point3d _Target = Point3d.Origin;
         private double _Height = 297, _Twist;
         private ObjectId[] _Implied = new ObjectId[0];
-        internal Editor(Document oDoc) { Document = oDoc; }
+        internal Editor(Document oDoc) => Document = oDoc;
         public Document Document { get; }
         public event PointMonitorEventHandler PointMonitor;
         public event SelectionAddedEventHandler SelectionAdded;

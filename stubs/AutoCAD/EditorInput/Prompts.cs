@@ -13,7 +13,7 @@ namespace Autodesk.AutoCAD.EditorInput
     }
     public class PromptPointOptions
     {
-        public PromptPointOptions(string message) { Message = message; }
+        public PromptPointOptions(string message) => Message = message;
         public string Message { get; set; }
         public bool AllowNone { get; set; }
     }
@@ -46,13 +46,13 @@ namespace Autodesk.AutoCAD.EditorInput
     }
     public class SelectedObject
     {
-        internal SelectedObject(ObjectId id) { ObjectId = id; }
+        internal SelectedObject(ObjectId id) => ObjectId = id;
         public ObjectId ObjectId { get; }
     }
     public class SelectionSet
     {
         private readonly ObjectId[] _Ids;
-        internal SelectionSet(IEnumerable<ObjectId> ids) { _Ids = ids.ToArray(); }
+        internal SelectionSet(IEnumerable<ObjectId> ids) => _Ids = ids.ToArray();
         public static SelectionSet FromObjectIds(ObjectId[] ids) => new SelectionSet(ids);
         public int Count => _Ids.Length;
         public SelectedObject this[int index] => new SelectedObject(_Ids[index]);
@@ -61,14 +61,14 @@ namespace Autodesk.AutoCAD.EditorInput
     public sealed class SelectionFilter
     {
         private readonly TypedValue[] _Values;
-        public SelectionFilter(TypedValue[] value) { _Values = value; }
+        public SelectionFilter(TypedValue[] value) => _Values = value;
         public TypedValue[] GetFilter() => _Values;
     }
     public delegate void SelectionAddedEventHandler(object sender, SelectionAddedEventArgs e);
     public class SelectionAddedEventArgs : EventArgs
     {
         private readonly List<int> _Removed = new List<int>();
-        internal SelectionAddedEventArgs(SelectionSet added) { AddedObjects = added; }
+        internal SelectionAddedEventArgs(SelectionSet added) => AddedObjects = added;
         public SelectionSet AddedObjects { get; }
         public void Remove(int index) => _Removed.Add(index);
         internal IEnumerable<ObjectId> Kept => AddedObjects.GetObjectIds().Where((nId, i) => !_Removed.Contains(i));
@@ -76,13 +76,16 @@ namespace Autodesk.AutoCAD.EditorInput
     public delegate void PointMonitorEventHandler(object sender, PointMonitorEventArgs e);
     public class PointMonitorEventArgs : EventArgs
     {
-        internal PointMonitorEventArgs(InputPointContext context) { Context = context; }
+        internal PointMonitorEventArgs(InputPointContext context) => Context = context;
         public InputPointContext Context { get; }
-        public void AppendToolTipText(string value) { } // no cursor here to show a tool tip at
+        public void AppendToolTipText(string value)
+        {
+            // no cursor here to show a tool tip at
+        }
     }
     public class InputPointContext
     {
-        internal InputPointContext(Point3d pt) { RawPoint = ComputedPoint = pt; }
+        internal InputPointContext(Point3d pt) => RawPoint = ComputedPoint = pt;
         public bool PointComputed => true;
         public Point3d ComputedPoint { get; }
         public Point3d RawPoint { get; }

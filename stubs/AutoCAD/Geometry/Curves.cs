@@ -37,7 +37,7 @@ namespace Autodesk.AutoCAD.Geometry
         internal abstract double Speed { get; }
         internal abstract Point3d Evaluate(double parameter);
         // Parameter of the point of this (bounded) curve that is closest to the given point.
-        public abstract double GetParameterOf(Point3d point);
+        internal abstract double GetParameterOf(Point3d point);
         internal abstract double ProjectedParameter(Point3d point, Vector3d direction);
         // Parameters where a coordinate has an inner extreme (for the bounds).
         internal abstract IEnumerable<double> ExtremeParams();
@@ -46,7 +46,7 @@ namespace Autodesk.AutoCAD.Geometry
         public Point3d StartPoint => _StartPoint;
         public Point3d EndPoint => _EndPoint;
         // the end parameters give the exact end points
-        public Point3d EvaluatePoint(double parameter) => parameter == StartParam ? _StartPoint : parameter == EndParam ? _EndPoint : Evaluate(parameter);
+        internal Point3d EvaluatePoint(double parameter) => parameter == StartParam ? _StartPoint : parameter == EndParam ? _EndPoint : Evaluate(parameter);
         public BoundBlock3d BoundBlock
         {
             get
@@ -118,7 +118,7 @@ namespace Autodesk.AutoCAD.Geometry
         internal override double EndParam => 1;
         internal override double Speed => _StartPoint.DistanceTo(_EndPoint);
         internal override Point3d Evaluate(double parameter) => _StartPoint + (_EndPoint - _StartPoint) * parameter;
-        public override double GetParameterOf(Point3d point) => ProjectedParameter(point, new Vector3d());
+        internal override double GetParameterOf(Point3d point) => ProjectedParameter(point, new Vector3d());
         internal override double ProjectedParameter(Point3d point, Vector3d direction)
         {
             Vector3d d = _EndPoint - _StartPoint, w = point - _StartPoint;
@@ -154,24 +154,6 @@ namespace Autodesk.AutoCAD.Geometry
         {
             Set(startPoint, pointOnArc, endPoint);
         }
-        public CircularArc3d(Point3d center, Vector3d normal, double radius) : this(center, normal, normal.GetPerpendicularVector(), radius, 0, 2 * Math.PI)
-        {
-        }
-        public CircularArc3d(Point3d center, Vector3d normal, Vector3d referenceVector, double radius, double startAngle, double endAngle)
-        {
-            _Center = center;
-            _Normal = normal.GetNormal();
-            _Ref = (referenceVector - _Normal * _Normal.DotProduct(referenceVector)).GetNormal();
-            _Radius = radius;
-            _StartAngle = startAngle;
-            _EndAngle = endAngle;
-            while (_EndAngle < _StartAngle)
-            {
-                _EndAngle += 2 * Math.PI;
-            }
-            _StartPoint = Evaluate(_StartAngle);
-            _EndPoint = Evaluate(_EndAngle);
-        }
         public void Set(Point3d startPoint, Point3d pointOnArc, Point3d endPoint)
         {
             Vector3d u = pointOnArc - startPoint, v = endPoint - startPoint, w = u.CrossProduct(v);
@@ -198,7 +180,6 @@ namespace Autodesk.AutoCAD.Geometry
         }
         public Point3d Center => _Center;
         public Vector3d Normal => _Normal;
-        public Vector3d ReferenceVector => _Ref;
         public double Radius => _Radius;
         public double StartAngle => _StartAngle;
         public double EndAngle => _EndAngle;
@@ -208,7 +189,7 @@ namespace Autodesk.AutoCAD.Geometry
         internal override double Speed => _Radius;
         internal override Point3d Evaluate(double parameter) =>
             _Center + (_Ref * Math.Cos(parameter) + _Normal.CrossProduct(_Ref) * Math.Sin(parameter)) * _Radius;
-        public override double GetParameterOf(Point3d point)
+        internal override double GetParameterOf(Point3d point)
         {
             double rel = Normalize(Vector3d.AngleAround(_Ref, point - _Center, _Normal) - _StartAngle);
             if (rel <= _EndAngle - _StartAngle)

@@ -28,14 +28,9 @@ namespace Autodesk.AutoCAD.Geometry
         public Point2d Add(Vector2d vector) => this + vector;
         public double DistanceTo(Point2d point) => GetVectorTo(point).Length;
         public Vector2d GetVectorTo(Point2d point) => point - this;
-        public bool IsEqualTo(Point2d point) => IsEqualTo(point, Tolerance.Global);
-        public bool IsEqualTo(Point2d point, Tolerance tolerance) => DistanceTo(point) <= tolerance.EqualPoint;
-        public Point3d Convert3d(Plane plane) => plane.PointOnPlane + plane.U * X + plane.V * Y;
+        public bool IsEqualTo(Point2d point) => DistanceTo(point) <= Tolerance.Global.EqualPoint;
         public static Point2d operator +(Point2d p, Vector2d v) => new Point2d(p.X + v.X, p.Y + v.Y);
-        public static Point2d operator -(Point2d p, Vector2d v) => new Point2d(p.X - v.X, p.Y - v.Y);
         public static Vector2d operator -(Point2d a, Point2d b) => new Vector2d(a.X - b.X, a.Y - b.Y);
-        public static bool operator ==(Point2d a, Point2d b) => a.IsEqualTo(b);
-        public static bool operator !=(Point2d a, Point2d b) => !a.IsEqualTo(b);
         public bool Equals(Point2d other) => IsEqualTo(other);
         public override bool Equals(object obj) => obj is Point2d p && IsEqualTo(p);
         public override int GetHashCode() => (X, Y).GetHashCode();
@@ -57,8 +52,7 @@ namespace Autodesk.AutoCAD.Geometry
         public Point3d Add(Vector3d vector) => this + vector;
         public double DistanceTo(Point3d point) => GetVectorTo(point).Length;
         public Vector3d GetVectorTo(Point3d point) => point - this;
-        public bool IsEqualTo(Point3d point) => IsEqualTo(point, Tolerance.Global);
-        public bool IsEqualTo(Point3d point, Tolerance tolerance) => DistanceTo(point) <= tolerance.EqualPoint;
+        public bool IsEqualTo(Point3d point) => DistanceTo(point) <= Tolerance.Global.EqualPoint;
         public Point2d Convert2d(Plane plane)
         {
             Vector3d v = this - plane.PointOnPlane;
@@ -72,8 +66,6 @@ namespace Autodesk.AutoCAD.Geometry
         public static Point3d operator +(Point3d p, Vector3d v) => new Point3d(p.X + v.X, p.Y + v.Y, p.Z + v.Z);
         public static Point3d operator -(Point3d p, Vector3d v) => new Point3d(p.X - v.X, p.Y - v.Y, p.Z - v.Z);
         public static Vector3d operator -(Point3d a, Point3d b) => new Vector3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
-        public static bool operator ==(Point3d a, Point3d b) => a.IsEqualTo(b);
-        public static bool operator !=(Point3d a, Point3d b) => !a.IsEqualTo(b);
         public bool Equals(Point3d other) => IsEqualTo(other);
         public override bool Equals(object obj) => obj is Point3d p && IsEqualTo(p);
         public override int GetHashCode() => (X, Y, Z).GetHashCode();
@@ -92,7 +84,7 @@ namespace Autodesk.AutoCAD.Geometry
         public double Length => Math.Sqrt(X * X + Y * Y);
     }
 
-    public struct Vector3d : IEquatable<Vector3d>
+    public struct Vector3d
     {
         public Vector3d(double x, double y, double z)
         {
@@ -115,7 +107,7 @@ namespace Autodesk.AutoCAD.Geometry
         public double DotProduct(Vector3d v) => X * v.X + Y * v.Y + Z * v.Z;
         public Vector3d CrossProduct(Vector3d v) => new Vector3d(Y * v.Z - Z * v.Y, Z * v.X - X * v.Z, X * v.Y - Y * v.X);
         public double AngleOnPlane(Plane plane) => AngleAround(plane.U, this, plane.Normal);
-        public Vector3d GetPerpendicularVector()
+        internal Vector3d GetPerpendicularVector()
         {
             Vector3d n = GetNormal();
             return (Math.Abs(n.X) < 1.0 / 64 && Math.Abs(n.Y) < 1.0 / 64 ? YAxis : ZAxis).CrossProduct(n).GetNormal();
@@ -124,19 +116,12 @@ namespace Autodesk.AutoCAD.Geometry
             m[0, 0] * X + m[0, 1] * Y + m[0, 2] * Z,
             m[1, 0] * X + m[1, 1] * Y + m[1, 2] * Z,
             m[2, 0] * X + m[2, 1] * Y + m[2, 2] * Z);
-        public bool IsEqualTo(Vector3d v) => IsEqualTo(v, Tolerance.Global);
-        public bool IsEqualTo(Vector3d v, Tolerance tolerance) => (this - v).Length <= tolerance.EqualVector;
         public static Vector3d operator +(Vector3d a, Vector3d b) => new Vector3d(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
         public static Vector3d operator -(Vector3d a, Vector3d b) => new Vector3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
         public static Vector3d operator -(Vector3d v) => new Vector3d(-v.X, -v.Y, -v.Z);
         public static Vector3d operator *(Vector3d v, double s) => new Vector3d(v.X * s, v.Y * s, v.Z * s);
         public static Vector3d operator *(double s, Vector3d v) => v * s;
         public static Vector3d operator /(Vector3d v, double s) => new Vector3d(v.X / s, v.Y / s, v.Z / s);
-        public static bool operator ==(Vector3d a, Vector3d b) => a.IsEqualTo(b);
-        public static bool operator !=(Vector3d a, Vector3d b) => !a.IsEqualTo(b);
-        public bool Equals(Vector3d other) => IsEqualTo(other);
-        public override bool Equals(object obj) => obj is Vector3d v && IsEqualTo(v);
-        public override int GetHashCode() => (X, Y, Z).GetHashCode();
         public override string ToString() => FormattableString.Invariant($"({X},{Y},{Z})");
         // Angle in [0, 2pi) from r to v, counter-clockwise around the unit normal n.
         internal static double AngleAround(Vector3d r, Vector3d v, Vector3d n)

@@ -13,7 +13,6 @@ namespace Autodesk.AutoCAD.GraphicsInterface
     }
     public sealed class TransientManager
     {
-        private TransientManager() { }
         public static TransientManager CurrentTransientManager { get; } = new TransientManager();
         public List<Transient> Transients { get; } = new List<Transient>();
         public bool AddTransient(Drawable drawable, TransientDrawingMode mode, int subDrawingMode, IntegerCollection viewportNumbers)

@@ -19,17 +19,17 @@ namespace Autodesk.AutoCAD.Windows
     }
     public class PaneCollection : List<Pane>
     {
-        internal PaneCollection() { }
     }
     public class StatusBar
     {
-        internal StatusBar() { }
         public PaneCollection Panes { get; } = new PaneCollection();
-        public void Update() { } // the panes are read as they are; nothing to repaint
+        public void Update()
+        {
+            // the panes are read as they are: nothing to repaint
+        }
     }
     public class Window
     {
-        internal Window() { }
         public IntPtr Handle => Process.GetCurrentProcess().MainWindowHandle;
         public string Text { get; set; } = "AutoCAD";
     }
