@@ -121,7 +121,7 @@ namespace Tests.Controls
             Assert.Equal("Pflicht", ObjectManager.FieldsGet("DEW", "5", "RECHT", "RECHT2")["RECHT"]);
             Assert.Null(ObjectManager.FieldsGet("DEW", "11", "RECHT"));
             Assert.Null(ObjectProfiles.Installed["XYZ"]);
-            Assert.Equal("Entwässerung", ObjectProfiles.NameOf("DEW"));
+            Assert.Equal("Entwässerung", ObjectProfiles.NameOf("5"));
         }
 
         [Fact]

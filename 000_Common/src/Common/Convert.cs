@@ -37,5 +37,13 @@ namespace braraVia.Common
 		{
 			return oIcon == null ? null : oIcon.ToBitmap();
 		}
+
+		/// <summary>
+		/// Compares two texts for sorting, by character codes, case-blind unless isCaseSensitive.
+		/// </summary>
+		public static int CompareTo(string strValue1, string strValue2, bool isCaseSensitive)
+		{
+			return string.Compare(strValue1, strValue2, isCaseSensitive ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase);
+		}
 	}
 }

@@ -23,6 +23,18 @@ namespace braraVia.Common
 			}
 		}
 
+		/// <summary>
+		/// The user's name as the product addresses him (value "Benutzer" of the product key), else the login name.
+		/// </summary>
+		public static string ScUserName
+		{
+			get
+			{
+				object oValue = ScSubKeyValueGet("", "Benutzer");
+				return oValue == null || oValue.ToString() == "" ? Environment.UserName : oValue.ToString();
+			}
+		}
+
 		public static SortedList<string, object> ScUserKeyValues(string strSubKey)
 		{
 			using (RegistryKey key = Registry.CurrentUser.OpenSubKey(SubKeyName(strSubKey)))

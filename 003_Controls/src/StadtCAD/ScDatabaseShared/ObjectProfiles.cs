@@ -37,11 +37,12 @@ namespace braraVia.StadtCAD
         public ObjectProfile this[string strID] { get { return Find(p => p.ID == strID); } }
 
         /// <summary>
-        /// Gibt den Namen des Profils mit der Kennung strID zurück oder ""
+        /// Gibt den Namen des Profils zurück, das das Objekt mit dem Code strCode enthält, oder ""
         /// </summary>
-        public static string NameOf(string strID)
+        public static string NameOf(string strCode)
         {
-            ObjectProfile oProfile = Installed[strID];
+            DataRecords lstRows = ObjectManager.Read("Objekte.dbf", null, strCode, "PROFIL");
+            ObjectProfile oProfile = lstRows.Count == 0 ? null : Installed[(string)lstRows[0]["PROFIL"]];
             return oProfile == null ? "" : oProfile.Name;
         }
     }
