@@ -167,7 +167,7 @@ namespace braraVia.Forms
 			// Checkmark löschen
 			if (_GetRealPoint == true)
 				GetRealPoint = false;
-			SysVar.Set("OSMODE", nOsnap > 0 ? nOsnap : _Osmode);
+			SysVar.Set("OSMODE", nOsnap >= 0 ? nOsnap : _Osmode);
 
 			Move(true);		// Ausbleichen
 

@@ -20,5 +20,19 @@ namespace braraVia.Forms
 			AcceptButton = pbAccept;
 			CancelButton = pbCancel;
 		}
+
+		/// <summary>
+		/// A dialog without control box gets its caption with its text; the designed client size is kept, as Windows does (Mono shrank it).
+		/// </summary>
+		public override string Text
+		{
+			get { return base.Text; }
+			set
+			{
+				System.Drawing.Size oClient = ClientSize;
+				base.Text = value;
+				ClientSize = oClient;
+			}
+		}
 	}
 }
