@@ -31,7 +31,7 @@ namespace braraVia.AutoCAD
                 foreach (string sHandle in arrStrings)
                     if (!(
                             (sHandle == "") ||
-                            (objId = HandleToObjectId(sHandle)) == null ||
+                            (objId = HandleToObjectId(sHandle)) == default ||
                             Objects.Erased(objId)
                         ))
                         objIds.Add(objId);

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Windows;
 
@@ -25,10 +26,13 @@ namespace Autodesk.AutoCAD.ApplicationServices
             {
                 case "CLAYER":
                     return CurrentLayer(null);
+                case "CVPORT":
+                    return HostApplicationServices.WorkingDatabase._Cvport;
                 case "DWGNAME":
                     return Path.GetFileName(DocumentManager.MdiActiveDocument.Name);
                 case "DWGPREFIX":
-                    return Path.GetDirectoryName(Path.GetFullPath(DocumentManager.MdiActiveDocument.Name)) + Path.DirectorySeparatorChar;
+                    // AutoCAD ends the folder with a backslash
+                    return Path.GetDirectoryName(Path.GetFullPath(DocumentManager.MdiActiveDocument.Name)) + "\\";
             }
             if (_SysVars.TryGetValue(name, out object oValue)) return oValue;
             throw new Runtime.Exception(Runtime.ErrorStatus.InvalidInput);
@@ -36,8 +40,16 @@ namespace Autodesk.AutoCAD.ApplicationServices
         public static void SetSystemVariable(string name, object value)
         {
             if (name.ToUpperInvariant() == "CLAYER") CurrentLayer(value.ToString());
+            else if (name.ToUpperInvariant() == "CVPORT") ActiveViewport(System.Convert.ToInt16(value));
             else if (_SysVars.TryGetValue(name, out object oOld) && Array.IndexOf(_ReadOnly, name.ToUpperInvariant()) < 0) _SysVars[name] = System.Convert.ChangeType(value, oOld.GetType());
             else throw new Runtime.Exception(Runtime.ErrorStatus.InvalidInput);
+        }
+        // only a viewport of the current layout can be made active
+        private static void ActiveViewport(short nNumber)
+        {
+            Database oDb = HostApplicationServices.WorkingDatabase;
+            if (!oDb.GetViewports(true).Any(id => ((Viewport)id.Obj).Number == nNumber)) throw new Runtime.Exception(Runtime.ErrorStatus.InvalidInput);
+            oDb._Cvport = nNumber;
         }
         private static string CurrentLayer(string strName)
         {

@@ -148,7 +148,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 if (fnSquare((nLo + nHi) / 2) < 0) nLo = (nLo + nHi) / 2;
                 else nHi = (nLo + nHi) / 2;
             }
-            return Tuple.Create(nLo, Eval(nLo));
+            // a point on the curve (within the global tolerance) is its own closest point; the parameter alone cannot place it finer
+            Point3d pt = Eval(nLo);
+            return Tuple.Create(nLo, pt.DistanceTo(point) <= Tolerance.Global.EqualPoint ? point : pt);
         }
         // the pieces moved to their right hand side (outwards on a counterclockwise curve), joined where they meet; gives a polyline
         public virtual DBObjectCollection GetOffsetCurves(double offsetDist)

@@ -62,11 +62,13 @@ namespace Autodesk.AutoCAD.DatabaseServices
             }
         }
         public bool TileMode { get; set; } = true;
-        // the paper space viewports of the current layout
+        // the number of the layout's active viewport (system variable CVPORT): 1 is the paper space viewport itself
+        internal short _Cvport = 1;
+        // the viewports of the current layout; the paper space viewport (number 1) only when asked for
         public ObjectIdCollection GetViewports(bool bGetPaperspaceVports)
         {
             var oBlock = (BlockTableRecord)Table(BlockTableId)[BlockTableRecord.PaperSpace].Obj;
-            return new ObjectIdCollection(oBlock.Entities.Where(id => id.Obj is Viewport).ToArray());
+            return new ObjectIdCollection(oBlock.Entities.Where(id => id.Obj is Viewport && (bGetPaperspaceVports || ((Viewport)id.Obj).Number > 1)).ToArray());
         }
         public bool TryGetObjectId(Handle handle, out ObjectId id) => _Handles.TryGetValue(handle.Value, out id);
         // makes an object resident in this database: id, handle, owner

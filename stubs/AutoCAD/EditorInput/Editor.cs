@@ -25,7 +25,9 @@ namespace Autodesk.AutoCAD.EditorInput
         // the user's answers, taken in turn by the prompts: Point3d, ObjectId(s), SelectionSet or a PromptStatus; null or none left cancels
         public static void QueueInput(object answer) => _Input.Enqueue(answer);
         public void WriteMessage(string message) => Console.Write(message);
-        public ObjectId ActiveViewportId => Document.Database.TileMode ? ObjectId.Null : Document.Database.GetViewports(true).Cast<ObjectId>().FirstOrDefault();
+        // in a layout the viewport that CVPORT names
+        public ObjectId ActiveViewportId => Document.Database.TileMode ? ObjectId.Null
+            : Document.Database.GetViewports(true).Cast<ObjectId>().FirstOrDefault(id => ((Viewport)id.Obj).Number == Document.Database._Cvport);
         public ViewTableRecord GetCurrentView() => new ViewTableRecord { CenterPoint = _Center, Target = _Target, Height = _Height, Width = _Height * _Aspect, ViewTwist = _Twist };
         public void SetCurrentView(ViewTableRecord value)
         {

@@ -229,7 +229,7 @@ namespace Autodesk.AutoCAD.Geometry
             Vector3d dir = _Normal.CrossProduct(arc._Normal);
             if (dir.Length > 1e-12)
             {
-                // the planes meet in a line (through x0, along dir)
+                // the planes meet in a line along dir; its point that lies on both planes is built from the normals
                 double h1 = _Normal.DotProduct(_Center - Point3d.Origin), h2 = arc._Normal.DotProduct(arc._Center - Point3d.Origin), k = _Normal.DotProduct(arc._Normal);
                 return LineCircle(Point3d.Origin + (_Normal * (h1 - h2 * k) + arc._Normal * (h2 - h1 * k)) / (1 - k * k), dir);
             }

@@ -118,11 +118,8 @@ namespace Autodesk.AutoCAD.Geometry
             m[2, 0] * X + m[2, 1] * Y + m[2, 2] * Z);
         public static Vector3d operator +(Vector3d a, Vector3d b) => new Vector3d(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
         public static Vector3d operator -(Vector3d a, Vector3d b) => new Vector3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
-        public static Vector3d operator -(Vector3d v) => new Vector3d(-v.X, -v.Y, -v.Z);
         public static Vector3d operator *(Vector3d v, double s) => new Vector3d(v.X * s, v.Y * s, v.Z * s);
-        public static Vector3d operator *(double s, Vector3d v) => v * s;
         public static Vector3d operator /(Vector3d v, double s) => new Vector3d(v.X / s, v.Y / s, v.Z / s);
-        public override string ToString() => FormattableString.Invariant($"({X},{Y},{Z})");
         // Angle in [0, 2pi) from r to v, counter-clockwise around the unit normal n.
         internal static double AngleAround(Vector3d r, Vector3d v, Vector3d n)
         {

@@ -28,7 +28,7 @@ namespace braraVia.AutoCAD
         {
             _ObjectId = oCurve.ObjectId;
             _Area = oCurve.Area;
-            _Length = oCurve.GetDistAtPoint(oCurve.EndPoint);
+            _Length = oCurve.GetDistanceAtParameter(oCurve.EndParam);
             _Segments = new PlineSegmentCollection(oCurve);
             _Points = _Segments.GetVertices(-0.5);
         }

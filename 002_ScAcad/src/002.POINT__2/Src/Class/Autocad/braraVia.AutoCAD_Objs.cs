@@ -125,7 +125,7 @@ namespace braraVia.AutoCAD
         /// <param name="oObj">The object id.</param>
         public static bool Erase(Transaction _tr, ObjectId oObj)
         {
-            Entity oEnt = _tr.GetObject(oObj, OpenMode.ForWrite) as Entity;
+            Entity oEnt = _tr.GetObject(oObj, OpenMode.ForRead) as Entity;
             if (oEnt != null)
             {
                 bool bFlag = Erase(_tr, oEnt);
