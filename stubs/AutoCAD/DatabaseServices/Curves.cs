@@ -109,7 +109,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             }
         }
         public Point3d GetPointAtDist(double value) => Eval(GetParameterAtDistance(value));
-        public double GetDistAtPoint(Point3d point) => GetDistanceAtParameter(GetParameterAtPoint(point));
         public Point3d GetClosestPointTo(Point3d givenPoint, bool extend) => Near(givenPoint, extend).Item2;
         public Vector3d GetFirstDerivative(double value)
         {

@@ -22,7 +22,7 @@ namespace Autodesk.AutoCAD.EditorInput
         public Document Document { get; }
         public event PointMonitorEventHandler PointMonitor;
         public event SelectionAddedEventHandler SelectionAdded;
-        // the user's answers, taken in turn by the prompts: Point3d, ObjectId(s), SelectionSet or a PromptStatus; null or none left cancels
+        // the user's answers, taken in turn by the prompts: Point3d, ObjectId(s) or a PromptStatus; null or none left cancels
         public static void QueueInput(object answer) => _Input.Enqueue(answer);
         public void WriteMessage(string message) => Console.Write(message);
         // in a layout the viewport that CVPORT names
@@ -52,7 +52,7 @@ namespace Autodesk.AutoCAD.EditorInput
         {
             WriteMessage(options.MessageForAdding);
             object oAnswer = Next();
-            IEnumerable<ObjectId> lstPicked = oAnswer is ObjectId ? new[] { (ObjectId)oAnswer } : oAnswer is SelectionSet ? ((SelectionSet)oAnswer).GetObjectIds() : (oAnswer as IEnumerable)?.Cast<ObjectId>();
+            IEnumerable<ObjectId> lstPicked = oAnswer is ObjectId ? new[] { (ObjectId)oAnswer } : (oAnswer as IEnumerable)?.Cast<ObjectId>();
             if (lstPicked == null) return new PromptSelectionResult(Status(oAnswer), null);
             List<ObjectId> lstIds = Select(lstPicked, filter, null);
             SelectionAddedEventArgs e = new SelectionAddedEventArgs(new SelectionSet(options.AllowDuplicates ? lstIds : lstIds.Distinct().ToList()));

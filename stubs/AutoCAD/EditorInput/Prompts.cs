@@ -53,7 +53,6 @@ namespace Autodesk.AutoCAD.EditorInput
     {
         private readonly ObjectId[] _Ids;
         internal SelectionSet(IEnumerable<ObjectId> ids) => _Ids = ids.ToArray();
-        public static SelectionSet FromObjectIds(ObjectId[] ids) => new SelectionSet(ids);
         public int Count => _Ids.Length;
         public SelectedObject this[int index] => new SelectedObject(_Ids[index]);
         public ObjectId[] GetObjectIds() => (ObjectId[])_Ids.Clone();

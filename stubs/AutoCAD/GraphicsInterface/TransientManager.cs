@@ -18,7 +18,7 @@ namespace Autodesk.AutoCAD.GraphicsInterface
         public bool AddTransient(Drawable drawable, TransientDrawingMode mode, int subDrawingMode, IntegerCollection viewportNumbers)
         {
             if (Find(drawable) != null) return false;
-            Transients.Add(new Transient(drawable, mode, subDrawingMode, new List<int>(Numbers(viewportNumbers))));
+            Transients.Add(new Transient(drawable, new List<int>(Numbers(viewportNumbers))));
             return true;
         }
         public void UpdateTransient(Drawable drawable, IntegerCollection viewportNumbers)
@@ -34,16 +34,12 @@ namespace Autodesk.AutoCAD.GraphicsInterface
         }
         public sealed class Transient
         {
-            internal Transient(Drawable drawable, TransientDrawingMode mode, int subDrawingMode, List<int> viewports)
+            internal Transient(Drawable drawable, List<int> viewports)
             {
                 Drawable = drawable;
-                Mode = mode;
-                SubDrawingMode = subDrawingMode;
                 Viewports = viewports;
             }
             public Drawable Drawable { get; }
-            public TransientDrawingMode Mode { get; }
-            public int SubDrawingMode { get; }
             public List<int> Viewports { get; }
             public int Updates { get; internal set; }
         }
