@@ -19,7 +19,7 @@ namespace Tests
         {
             Folder = Path.Combine(Path.GetTempPath(), "sc" + Guid.NewGuid().ToString("N").Substring(0, 8));
             Directory.CreateDirectory(Folder);
-            string strShipped = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DBK");
+            string strShipped = Path.Combine(Path.GetDirectoryName(typeof(Dbk).Assembly.Location), "DBK");
             foreach (string strFile in Directory.GetFiles(strShipped))
                 File.Copy(strFile, Path.Combine(Folder, Path.GetFileName(strFile)));
             Registry.CurrentUser.DeleteSubKeyTree(ScProduct.ScRegistryKey, false);
