@@ -96,6 +96,20 @@ namespace Tests.Controls
         }
 
         [Fact]
+        public void CodeTreePutsAnObjectWithoutItsParentAtTheTopWithItsChildrenInEitherOrder()
+        {
+            AddObject("X", "62", "61", "Rinne", "2");
+            AddObject("X", "61", "60", "Graben", "2");
+            AddObject("Y", "61", "60", "Graben", "2");
+            AddObject("Y", "62", "61", "Rinne", "2");
+            foreach (string strProf in new[] { "X", "Y" })
+            {
+                _Tree.LoadObjectProfile(new ObjectProfile(strProf, ""));
+                Assert.Equal(new[] { "61 - Graben\\62 - Rinne" }, _Tree.Nodes.Find("62", true).Select(n => n.FullPath));
+            }
+        }
+
+        [Fact]
         public void CodeTreeLoadsTheActiveProfileOfTheUserSettingOrTheGivenProfile()
         {
             _Tree.LoadObjectProfile();
@@ -121,7 +135,7 @@ namespace Tests.Controls
             Assert.Equal("Pflicht", ObjectManager.FieldsGet("DEW", "5", "RECHT", "RECHT2")["RECHT"]);
             Assert.Null(ObjectManager.FieldsGet("DEW", "11", "RECHT"));
             Assert.Null(ObjectProfiles.Installed["XYZ"]);
-            Assert.Equal("Entwässerung", ObjectProfiles.NameOf("5"));
+            Assert.Equal("Entwässerung", ObjectProfiles.NameOf("DEW"));
         }
 
         [Fact]

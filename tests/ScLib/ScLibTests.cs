@@ -142,7 +142,8 @@ namespace Tests.ScLib
         public void OverlapTableHoldsBothRecordKindsInTheDataFolderAndGoesWhenEmpty()
         {
             Directory.CreateDirectory(Path.Combine(_Dwg.Folder, "Dokumentation"));
-            string strP1 = Add("ALK", "11", 0, 0, 0, 4).Handle.ToString(), strP2 = Add("DEW", "5", 0, 2, 2, 4).Handle.ToString();
+            AddObject("DEW", "11", "Rinne", "2", "Pflicht", 0, 1);
+            string strP1 = Add("ALK", "11", 0, 0, 0, 4).Handle.ToString(), strP2 = Add("DEW", "11", 0, 2, 2, 4).Handle.ToString();
             DataRecords lstData = new DataRecords
             {
                 new DataRecord { { "OV", "A1" }, { "O1", strP1 }, { "O2", strP2 }, { "AREA", -4.0 } },
@@ -152,7 +153,7 @@ namespace Tests.ScLib
             Assert.Equal(Path.Combine(_Dwg.Folder, "Dokumentation", "OVL_PLAN_1.dbf"), Dbk.Unix(strFile));
             Assert.Equal(new[]
             {
-                "4|A1|" + strP1 + "|" + strP2 + "|11|5|ALK|DEW|Liegenschaften|Entwässerung|Wohnhaus|Kanal",
+                "4|A1|" + strP1 + "|" + strP2 + "|11|11|ALK|DEW|Liegenschaften|Entwässerung|Wohnhaus|Rinne",
                 "-2.5|A2||||||||||"
             }, Rows(strFile, "AREA", "HANDLE_OVL", "HANDLE_P1", "HANDLE_P2", "CODE_NR_P1", "CODE_NR_P2", "ID_P1", "ID_P2", "PROFILE_P1", "PROFILE_P2", "TYPUS_P1", "TYPUS_P2"));
 

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text;
 using braraVia.Common;
 using braraVia.StadtCAD;
 using Microsoft.Win32;
@@ -43,11 +44,11 @@ namespace Tests.ScProjects
             Assert.Equal(7, oProject.ID);
             Assert.Equal("Meier", oProject.Infos.CreatedByUser);
 
-            oProject = Project.FromDb(_Planung, true);
+            oProject = Project.FromDb("Hafen", true);
             Assert.Equal("Hafen", oProject.Name);
             Assert.Equal(new DateTime(2024, 5, 17, 8, 15, 30), oProject.Infos.Created);
             Assert.Equal("Neubau", oProject.Infos.Text);
-            Assert.Null(Project.FromDb(_Root + "\\Unbekannt"));
+            Assert.Null(Project.FromDb("Unbekannt"));
         }
 
         [Fact]
@@ -64,12 +65,12 @@ namespace Tests.ScProjects
             Assert.Equal("Planung", folders.Zeichnungen);
             Assert.Equal("Plot", folders.Plot);
 
-            File.WriteAllLines(Path.Combine(_Dbk.Folder, "STADTCAD.INI"), new[] { "[PROJEKTASSISTENT]", "DIR01=Zeichnungen", "DIR03=Doku", "DIR06=Plots" });
+            File.WriteAllLines(Path.Combine(_Dbk.Folder, "STADTCAD.INI"), new[] { "[PROJEKTASSISTENT]", "DIR01=Pläne", "DIR03=Übersicht", "DIR06=Plots" }, Encoding.GetEncoding(1252));
             folders = Projects.GetProjectFolders();
-            Assert.Equal(new[] { "Zeichnungen", "Doku", "Plots" }, new[] { folders.Zeichnungen, folders.Dokumentation, folders.Plot });
+            Assert.Equal(new[] { "Pläne", "Übersicht", "Plots" }, new[] { folders.Zeichnungen, folders.Dokumentation, folders.Plot });
 
-            File.WriteAllLines(Path.Combine(_Dbk.Folder, "SC_USER.INI"), new[] { "[TABPAGENAMES]", "01=Pläne" });
-            Assert.Equal("Pläne", Projects.GetProjectFolders(true).Zeichnungen);
+            File.WriteAllLines(Path.Combine(_Dbk.Folder, "SC_USER.INI"), new[] { "[TABPAGENAMES]", "01=Karten" });
+            Assert.Equal("Karten", Projects.GetProjectFolders(true).Zeichnungen);
         }
 
         [Fact]
@@ -110,7 +111,7 @@ namespace Tests.ScProjects
             Assert.Equal(new[] { "Altstadt", "Hafen" }, Projects.GetProjects().Keys);
             Assert.Equal(_Root + "\\Doku\\", Projects.GetProjectFolder("HAFEN", "S_PFAD"));
             Assert.Null(Projects.GetProjectFolder("Hafe"));
-            Assert.Equal("Hafen", Project.FromDb(_Planung).Name);
+            Assert.Equal("Hafen", Project.FromDb("HAFEN").Name);
 
             Assert.True(Projects.DeleteIndex());
             Assert.False(File.Exists(strIndex));

@@ -19,7 +19,7 @@ namespace braraVia.Common
 		{
 			string strCurrent = null;
 			if (File.Exists(_File))
-				foreach (string strLine in File.ReadAllLines(_File, System.Text.Encoding.Default))
+				foreach (string strLine in File.ReadAllLines(_File, System.Text.Encoding.GetEncoding(1252)))
 				{
 					string s = strLine.Trim();
 					if (s.StartsWith("[") && s.EndsWith("]"))

@@ -52,7 +52,7 @@ namespace braraVia.StadtCAD
 
 		public static Project FromDb(Object DbObj, string ProjName, bool isReadInfo = false)
 		{
-			if (Projects.SeekPath(DbObj, ProjName))
+			if (Projects.SeekProject(DbObj, ProjName))
 				return new Project(DbObj, isReadInfo);
 			else
 				return null;

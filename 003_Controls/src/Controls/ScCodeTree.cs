@@ -147,8 +147,8 @@ namespace braraVia.Controls
                 if (_Objects.Count > 0)
                 {
                     // Root-Objekte und deren Child-Objekte werden aus dieser Liste entfernt
-                    for (int i = _Objects.Count; i > 0; i--)
-                        AddItem(Nodes, _Objects[i - 1]);
+                    while (_Objects.Count > 0)
+                        AddItem(Nodes, _Objects.Find(o => !_Objects.Exists(p => p.Code == o.Parent)));
                 }
                 #region Alte selektion übernehmen
                 _Objects.CopyFrom(oOld);

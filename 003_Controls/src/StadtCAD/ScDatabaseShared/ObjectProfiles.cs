@@ -37,12 +37,11 @@ namespace braraVia.StadtCAD
         public ObjectProfile this[string strID] { get { return Find(p => p.ID == strID); } }
 
         /// <summary>
-        /// Gibt den Namen des Profils zurück, das das Objekt mit dem Code strCode enthält, oder ""
+        /// Gibt den Namen des Profils mit der Kennung strID zurück oder ""
         /// </summary>
-        public static string NameOf(string strCode)
+        public static string NameOf(string strID)
         {
-            DataRecords lstRows = ObjectManager.Read("Objekte.dbf", null, strCode, "PROFIL");
-            ObjectProfile oProfile = lstRows.Count == 0 ? null : Installed[(string)lstRows[0]["PROFIL"]];
+            ObjectProfile oProfile = Installed[strID];
             return oProfile == null ? "" : oProfile.Name;
         }
     }

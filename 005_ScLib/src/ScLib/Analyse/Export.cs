@@ -395,8 +395,8 @@ namespace braraVia.Analyse
 
             data.Add( "ID_P1", s1.ScData.Prof );
             data.Add( "ID_P2", s2.ScData.Prof );
-            data.Add( "PROFILE_P1", ObjectProfiles.NameOf( s1.ScData.Code ) );
-            data.Add( "PROFILE_P2", ObjectProfiles.NameOf( s2.ScData.Code ) );
+            data.Add( "PROFILE_P1", ObjectProfiles.NameOf( s1.ScData.Prof ) );
+            data.Add( "PROFILE_P2", ObjectProfiles.NameOf( s2.ScData.Prof ) );
             data.Add( "TYPUS_P1", s1.Name );
             data.Add( "TYPUS_P2", s2.Name );
           }
