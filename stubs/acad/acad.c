@@ -28,9 +28,13 @@ static int wequal(const wchar16 *a, const wchar16 *b)
     size_t n = wlen(a);
     return n == wlen(b) && memcmp(a, b, n * sizeof(wchar16)) == 0;
 }
+/* The string group codes, from-to: the same as the 's' kinds of ResultBuffer in stubs/AutoCAD/DatabaseServices/Values.cs */
+static const int _Strings[] = { -4, -4, 0, 9, 100, 109, 300, 309, 320, 329, 410, 419, 430, 439, 470, 479, 999, 1003, 1005, 1009, RTSTR, RTSTR };
 static int isstring(int t)
 {
-    return t == RTSTR || (t >= 0 && t <= 9) || (t >= 100 && t <= 102) || (t >= 300 && t <= 309) || (t >= 410 && t <= 419) || (t >= 1000 && t <= 1003) || t == 1005;
+    for (size_t i = 0; i < sizeof _Strings / sizeof *_Strings; i += 2)
+        if (t >= _Strings[i] && t <= _Strings[i + 1]) return 1;
+    return 0;
 }
 
 int acutRelRb(struct resbuf *rb)

@@ -66,6 +66,9 @@ namespace Tests.ScAcad
             Assert.Equal(new[] { new TypedValue(5005, "Haus"), new TypedValue(5001, 2.5), new TypedValue(5009, new Point3d(1, 2, 3)) }, Lisp.GetSym("sc:test").AsArray());
             Assert.True(Lisp.IsSym("sc:test"));
             Assert.False(Lisp.IsSym("sc:unbekannt"));
+            // AutoCAD keeps its own copy of every string group, also after the caller's buffer is gone
+            using (var rb = new ResultBuffer(new TypedValue(-4, "<OR"), new TypedValue(430, "RAL 3000"))) Lisp.SetSym("sc:gruppen", rb);
+            Assert.Equal(new[] { new TypedValue(-4, "<OR"), new TypedValue(430, "RAL 3000") }, Lisp.GetSym("sc:gruppen").AsArray());
 
             Lisp.PostCmd("_ZOOM _E ");
             Lisp.SendExpr("(princ)");

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.EditorInput;
 using braraVia;
 using braraVia.Analyse;
 using braraVia.AutoCAD;
@@ -136,6 +137,21 @@ namespace Tests.ScLib
                 "ALK|Liegenschaften|Garten|Fläche|Kann|Bestand|1",
                 "XYZ|Unbekanntes Objektprofil: XYZ|Unbekanntes Objekt: 7||||1"
             }, Rows(strFile, "PROF_ID", "PROF_NAME", "SC_NAME", "TOPOL", "LEG1", "LEG2", "NUMBOFENT"));
+        }
+
+        [Fact]
+        public void ReportSummaryCountsEveryLayoutWhileThePolygonFilterKeepsToModelSpace()
+        {
+            ObjectId nModel = Add("ALK", "11", 0, 0, 0, 1);
+            using (Transaction oTr = Docs.NewTransaction)
+            {
+                Polyline oPaper = Square("ALK", "11", 0, 2, 0, 1);
+                Blocks.GetOrCreate(BlockTableRecord.PaperSpace, oTr).AppendEntity(oPaper);
+                oTr.AddNewlyCreatedDBObject(oPaper, true);
+                oTr.Commit();
+            }
+            Assert.Equal(2, Export.ReportSummary().Single().Count);
+            Assert.Equal(new[] { nModel }, Docs.CurrentEd.SelectAll(new SelectionFilter(Filter.AllScPolygonsOfModelspace)).Value.GetObjectIds());
         }
 
         [Fact]

@@ -72,12 +72,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             }
         }
         public Point3d GetPointAtParameter(double value) => Eval(value);
-        public double GetParameterAtPoint(Point3d point)
-        {
-            Tuple<double, Point3d> oNear = Near(point, false);
-            if (oNear.Item2.DistanceTo(point) > 1e-6) throw new Runtime.Exception(ErrorStatus.InvalidInput);
-            return oNear.Item1;
-        }
         public double GetDistanceAtParameter(double value)
         {
             PieceAt(value, out double t);
@@ -110,13 +104,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
         public Point3d GetPointAtDist(double value) => Eval(GetParameterAtDistance(value));
         public Point3d GetClosestPointTo(Point3d givenPoint, bool extend) => Near(givenPoint, extend).Item2;
-        public Vector3d GetFirstDerivative(double value)
-        {
-            if (IsSmooth) return Derivative(value, StartParam, EndParam);
-            Pc oPc = PieceAt(value, out double t);
-            return oPc.P1 > oPc.P0 ? oPc.Tangent(t) / (oPc.P1 - oPc.P0) : oPc.Tangent(t);
-        }
-        public Vector3d GetFirstDerivative(Point3d point) => GetFirstDerivative(GetParameterAtPoint(point));
         // parameter and point nearest to the given point; an open curve may be extended at its ends
         private Tuple<double, Point3d> Near(Point3d point, bool extend)
         {

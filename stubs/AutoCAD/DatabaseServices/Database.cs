@@ -33,7 +33,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             {
                 var oBlock = new BlockTableRecord { Name = strSpace };
                 var oLayout = new Layout { LayoutName = strSpace == BlockTableRecord.ModelSpace ? "Model" : "Layout1" };
-                oLayout.BlockTableRecordId = Table(BlockTableId).Add(oBlock);
+                Table(BlockTableId).Add(oBlock);
                 oBlock.LayoutId = oLayouts.SetAt(oLayout.LayoutName, oLayout);
             }
             // the paper space layout's overall viewport

@@ -147,7 +147,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public double Length => L > 0 ? L : IsArc ? R * Math.Abs(Sw) : A.DistanceTo(B);
         public Point3d At(double t) => t == 0 ? A : t == 1 ? B : Pt(t);
         private Point3d Pt(double t) => IsArc ? new Point3d(C.X + R * Math.Cos(A0 + Sw * t), C.Y + R * Math.Sin(A0 + Sw * t), C.Z) : A + (B - A) * t;
-        public Vector3d Tangent(double t) => IsArc ? new Vector3d(-Math.Sin(A0 + Sw * t), Math.Cos(A0 + Sw * t), 0) * (R * Sw) : B - A;
         public double T(double p) => P1 > P0 ? (p - P0) / (P1 - P0) : 0;
         public double P(double t) => P0 + t * (P1 - P0);
         // where a point (projected on the circle) lies, counted from the start in the arc's direction: 0 .. 2 pi / |Sw|

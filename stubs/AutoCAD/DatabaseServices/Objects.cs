@@ -294,7 +294,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public partial class Layout : DBObject
     {
         public string LayoutName { get; set; }
-        public ObjectId BlockTableRecordId { get; internal set; }
     }
 
     // the drawing order of its block's entities

@@ -115,7 +115,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
     {
         private readonly List<TypedValue> _Values = new List<TypedValue>();
         private IntPtr _Native;
-        // value kinds of the group codes: real, 3d point, 2d point, short, long (int32), string, entity name, none
+        // value kinds of the group codes: real, 3d point, 2d point, short, long (int32), string, entity name, none;
+        // the string codes ('s') are the same in isstring() of stubs/acad/acad.c
         private static readonly int[] _Kinds = { -2, -1, 'e', -4, -4, 's', 0, 9, 's', 10, 17, 'p', 18, 59, 'r', 60, 79, 'h', 90, 99, 'l', 100, 109, 's',
             110, 112, 'p', 113, 149, 'r', 170, 179, 'h', 210, 210, 'p', 211, 239, 'r', 270, 299, 'h', 300, 309, 's', 320, 329, 's', 330, 369, 'e',
             370, 389, 'h', 390, 399, 'e', 400, 409, 'h', 410, 419, 's', 420, 429, 'l', 430, 439, 's', 440, 459, 'l', 460, 469, 'r', 470, 479, 's',

@@ -76,10 +76,12 @@ namespace Autodesk.AutoCAD.EditorInput
             List<ObjectId> lstFound = new List<ObjectId>();
             using (Transaction oTr = oDb.TransactionManager.StartTransaction())
             {
+                // select-all looks through every layout, a window polygon through model space
                 if (lstIds == null)
                 {
                     BlockTable oTable = (BlockTable)oTr.GetObject(oDb.BlockTableId, OpenMode.ForRead);
-                    lstIds = ((BlockTableRecord)oTr.GetObject(oTable[BlockTableRecord.ModelSpace], OpenMode.ForRead)).Cast<ObjectId>().ToList();
+                    lstIds = oTable.Cast<ObjectId>().Select(id => (BlockTableRecord)oTr.GetObject(id, OpenMode.ForRead))
+                        .Where(oBlock => polygon == null ? !oBlock.LayoutId.IsNull : oBlock.Name == BlockTableRecord.ModelSpace).SelectMany(oBlock => oBlock.Cast<ObjectId>()).ToList();
                 }
                 foreach (ObjectId nId in lstIds)
                 {
@@ -117,8 +119,8 @@ namespace Autodesk.AutoCAD.EditorInput
             {
                 case 0: return WcMatch(oEnt.GetRXClass().DxfName, strValue);
                 case 8: return WcMatch(oEnt.Layer, strValue);
-                case 67: return strValue == "0";
-                case 410: return WcMatch("Model", strValue);
+                case 67: return (oEnt.BlockName == BlockTableRecord.ModelSpace ? "0" : "1") == strValue;
+                case 410: return WcMatch(((oEnt.OwnerId.Obj as BlockTableRecord)?.LayoutId.Obj as Layout)?.LayoutName, strValue);
                 case 1001: return oEnt.XData != null && oEnt.XData.AsArray().Any(oData => oData.TypeCode == 1001 && WcMatch(oData.Value.ToString(), strValue));
             }
             throw new ArgumentException("selection filter group code " + oValue.TypeCode + " is not known here");

@@ -1,4 +1,4 @@
-// Stand-in for AutoCAD (not Autodesk code): transient graphics: the manager keeps what it is handed to draw, with its viewports.
+// Stand-in for AutoCAD (not Autodesk code): transient graphics: the manager keeps what it is handed to draw.
 using System.Collections.Generic;
 using Autodesk.AutoCAD.Geometry;
 
@@ -18,30 +18,21 @@ namespace Autodesk.AutoCAD.GraphicsInterface
         public bool AddTransient(Drawable drawable, TransientDrawingMode mode, int subDrawingMode, IntegerCollection viewportNumbers)
         {
             if (Find(drawable) != null) return false;
-            Transients.Add(new Transient(drawable, new List<int>(Numbers(viewportNumbers))));
+            Transients.Add(new Transient(drawable));
             return true;
         }
         public void UpdateTransient(Drawable drawable, IntegerCollection viewportNumbers)
         {
-            Transient oItem = Find(drawable);
-            if (oItem != null) oItem.Updates++;
         }
         public bool EraseTransient(Drawable drawable, IntegerCollection viewportNumbers) => Transients.Remove(Find(drawable));
         private Transient Find(Drawable drawable) => Transients.Find(oItem => ReferenceEquals(oItem.Drawable, drawable));
-        private static IEnumerable<int> Numbers(IntegerCollection viewportNumbers)
-        {
-            foreach (int n in viewportNumbers) yield return n;
-        }
         public sealed class Transient
         {
-            internal Transient(Drawable drawable, List<int> viewports)
+            internal Transient(Drawable drawable)
             {
                 Drawable = drawable;
-                Viewports = viewports;
             }
             public Drawable Drawable { get; }
-            public List<int> Viewports { get; }
-            public int Updates { get; internal set; }
         }
     }
 }
