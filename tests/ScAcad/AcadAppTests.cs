@@ -117,13 +117,20 @@ namespace Tests.ScAcad
                 Assert.Equal(new[] { nRect }, dwg.Doc.Editor.SelectImplied().Value.GetObjectIds());
                 Assert.Equal(new[] { true, false, true, false }, new[] { View.IsVisible(new Point3d(5, 50, 0)), View.IsVisible(new Point2d(5, 150)),
                     View.IsVisible(new[] { nRect }), View.IsVisible(new[] { nRect, nLine }) });
+                // a point or box outside becomes the view's centre, which is Target + CenterPoint
+                View.EnsureVisible(new[] { nLine });
+                Assert.True(View.IsVisible(new[] { nLine }));
 
                 // both together are 300 high: the view is made 1.1 times as high, centred on them
                 View.EnsureVisible(new[] { nRect, nLine });
                 Assert.Equal(330, View.CurrentSize(), 9);
                 Assert.True(View.IsVisible(new[] { nRect, nLine }));
+                View.EnsureVisible(new Point2d(600, 150));
+                Assert.True(View.IsVisible(new Point2d(600, 0)));
                 View.ZoomToObj(new ObjectIdCollection(new[] { nRect, nLine }), 2);
                 Assert.Equal(600, View.CurrentSize(), 9);
+                View.EnsureVisible(new Point3d(2000, 150, 0));
+                Assert.True(View.IsVisible(new Point3d(2000, -100, 0)));
 
                 // in model space none; in a layout paper space alone, or all of its viewports when one of them is active
                 Assert.Empty(View.GetViewportNumbers());

@@ -85,6 +85,7 @@ namespace Tests.ScAcad
                 Assert.Null(Layer.DrawnOnLayer(nLine, "Roof"));
                 Assert.Equal("walls", Layer.DrawnOnLayer(nLine, "walls"));
                 Assert.Equal("Walls", Layer.DrawnOnLayer(nLine));
+                Assert.True(Objects.Visible(nLine, false) && !Objects.Visible(nLine));
                 Assert.True(Layer.UnLock(dwg.Db.LayerZero));
                 Assert.False(Layer.UnLock(dwg.Db.LayerZero));
 
@@ -245,6 +246,7 @@ namespace Tests.ScAcad
                     Entity oLine = Open<Entity>(oTr, nLine);
                     Assert.Equal(new[] { "A1", null, null }, new[] { "StadtCAD_NT", "Other", "StadtCAD_OP" }.Select(strApp => EED.FirstGC1000(oLine, strApp)));
                     Assert.True(EED.Has(oLine, "UEBERL"));
+                    Assert.True(EED.Delete(oLine, "UEBERL") && !EED.Has(oLine, "UEBERL") && EED.Has(oLine, "StadtCAD_NT"));
                     Assert.True(EED.DeleteAllOfSc(oLine));
                     Assert.Equal(new[] { false, false, true }, new[] { "StadtCAD_NT", "UEBERL", "Other" }.Select(strApp => EED.Has(oLine, strApp)));
                     oTr.Commit();

@@ -120,6 +120,7 @@ namespace Tests.ScAcad
             Assert.Equal(new[] { "Mark 1,1 2 1", "Mark 3,3 2 6", "Pin 2,2 2 2", "Pin 3,3 2 5", "Pin 4,4 2 5", "Pin 5,5 2 5" }, Shown());
 
             TransientMarkers.Remove(oDoc, nA);
+            Assert.Equal(new[] { nB, nC }.Concat(lstD), TransientMarkers.GetMarkers(oDoc));
             TransientMarkers.Remove(oDoc, "b");
             Assert.Equal(new[] { "Mark 3,3 2 6", "Pin 3,3 2 5", "Pin 4,4 2 5", "Pin 5,5 2 5" }, Shown());
             Assert.Empty(lstAll.Select(t => t.Drawable).OfType<DBText>());
@@ -135,6 +136,15 @@ namespace Tests.ScAcad
             TransientMarkers.Add(new Point3d(1, 1, 0), nMark, 2, 0, 1, false);
             TransientMarkers.Remove(oDoc);
             Assert.False(TransientMarkers.HasMarkers(oDoc));
+            // another drawing's markers are its own; removing the last one leaves none
+            long nE = TransientMarkers.Add(new Point3d(1, 1, 0), nMark, 2, 0, 1, false);
+            using (var other = new Drawing("Other.dwg"))
+            {
+                TransientMarkers.Add(new Point3d(2, 2, 0), Blocks.GetOrCreate("Mark"), 2, 0, 1, false);
+                Assert.Equal(new[] { nE }, TransientMarkers.GetMarkers(oDoc));
+                TransientMarkers.Remove(oDoc, nE);
+                Assert.False(TransientMarkers.HasMarkers(oDoc));
+            }
             TransientMarkers.Add(new Point3d(1, 1, 0), nMark, 2, 0, 1, false);
             TransientMarkers.Remove();
             Assert.Empty(Shown());

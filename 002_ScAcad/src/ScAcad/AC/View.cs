@@ -32,6 +32,7 @@ namespace braraVia.AutoCAD
             {
                 ViewTableRecord vtr = Docs.CurrentEd.GetCurrentView();
                 vtr.Target = ptPoint.To3d();
+                vtr.CenterPoint = Point2d.Origin;
                 Docs.CurrentEd.SetCurrentView(vtr);
             }
         }
@@ -42,6 +43,7 @@ namespace braraVia.AutoCAD
             {
                 ViewTableRecord vtr = Docs.CurrentEd.GetCurrentView();
                 vtr.Target = ptPoint;
+                vtr.CenterPoint = Point2d.Origin;
                 Docs.CurrentEd.SetCurrentView(vtr);
             }
         }
@@ -73,6 +75,7 @@ namespace braraVia.AutoCAD
                 else
                 {
                     vtr.Target = Points.Center3d(oExt);
+                    vtr.CenterPoint = Point2d.Origin;
                 }
                 Docs.CurrentEd.SetCurrentView(vtr);
             }

@@ -16,9 +16,7 @@ namespace braraVia.AutoCAD
             try
             {
                 ResultBuffer rb = new ResultBuffer();
-                Convert.ListBegin(rb);
-                rb.Add(new TypedValue(-3, strApp));
-                Convert.ListEnd(rb);
+                rb.Add(new TypedValue(1001, strApp));
                 oEnt.XData = rb;
                 hasReturnValue = true;
             }

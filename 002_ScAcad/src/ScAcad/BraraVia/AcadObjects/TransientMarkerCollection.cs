@@ -534,6 +534,7 @@ namespace braraVia.AutoCAD
             public void Remove(BlockReference oBlock, bool doDispose = false)
             {
                 Remove(this[oBlock], doDispose);
+                Purge();
             }
 
 
@@ -545,6 +546,7 @@ namespace braraVia.AutoCAD
             public void Remove(long nMarker, bool doDispose = false)
             {
                 Remove(this[nMarker], doDispose);
+                Purge();
             }
 
 

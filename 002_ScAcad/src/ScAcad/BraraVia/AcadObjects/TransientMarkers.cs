@@ -142,7 +142,7 @@ namespace braraVia.AutoCAD
         /// <returns>All markers</returns>
         public static List<long> GetMarkers(Document oDoc)
         {
-            return (from oMarker in Current.Cast<TransientMarker>()
+            return (from oMarker in Get(oDoc).Cast<TransientMarker>()
                     select oMarker.Id).ToList();
         }
 
@@ -166,7 +166,7 @@ namespace braraVia.AutoCAD
         /// <returns>All markers</returns>
         public static List<long> GetMarkers(Document oDoc, Point3d ptAtPosition)
         {
-            return (from oMarker in Current.GetMarkers(ptAtPosition).Cast<TransientMarker>()
+            return (from oMarker in Get(oDoc).GetMarkers(ptAtPosition).Cast<TransientMarker>()
                     select oMarker.Id).ToList();
         }
 
@@ -178,7 +178,7 @@ namespace braraVia.AutoCAD
         /// <returns>All markers</returns>
         public static List<long> GetMarkers(Document oDoc, string strTag)
         {
-            return (from oMarker in Current.GetMarkers(strTag).Cast<TransientMarker>()
+            return (from oMarker in Get(oDoc).GetMarkers(strTag).Cast<TransientMarker>()
                     select oMarker.Id).ToList();
         }
 
@@ -353,7 +353,7 @@ namespace braraVia.AutoCAD
             if (HasMarkers(oDoc))
             {
                 InitTransientManager();
-                Current.RemoveAll();
+                Get(oDoc).RemoveAll();
             }
         }
 
@@ -368,7 +368,7 @@ namespace braraVia.AutoCAD
             if (HasMarkers(oDoc))
             {
                 InitTransientManager();
-                Current.Remove(nMarker, true);
+                Get(oDoc).Remove(nMarker, true);
             }
         }
 
@@ -383,7 +383,7 @@ namespace braraVia.AutoCAD
             if (HasMarkers(oDoc))
             {
                 InitTransientManager();
-                Current.Remove(strTag, true);
+                Get(oDoc).Remove(strTag, true);
             }
         }
 
@@ -398,7 +398,7 @@ namespace braraVia.AutoCAD
             if (HasMarkers(oDoc))
             {
                 InitTransientManager();
-                Current.Remove(ptAtPosition, true);
+                Get(oDoc).Remove(ptAtPosition, true);
             }
         }
 
@@ -413,7 +413,7 @@ namespace braraVia.AutoCAD
             if (HasMarkers(oDoc))
             {
                 InitTransientManager();
-                Current.Remove(nBlockDef, true);
+                Get(oDoc).Remove(nBlockDef, true);
             }
         }
 
@@ -429,7 +429,7 @@ namespace braraVia.AutoCAD
             if (HasMarkers(oDoc))
             {
                 InitTransientManager();
-                Current.Remove(nBlockDef, ptAtPosition, true);
+                Get(oDoc).Remove(nBlockDef, ptAtPosition, true);
             }
         }
 
@@ -443,7 +443,7 @@ namespace braraVia.AutoCAD
             if (HasMarkers(oDoc))
             {
                 InitTransientManager();
-                TransientMarkerCollection tmcMarkers = Current;
+                TransientMarkerCollection tmcMarkers = Get(oDoc);
                 TransientMarker oMarker;
                 foreach (long nMarker in lstMarkers)
                 {

@@ -502,8 +502,8 @@ namespace braraVia.AutoCAD
                 Entity oEnt = oTrans.GetObject(oObj, OpenMode.ForRead) as Entity;
                 if (oEnt.Visible != isVis)
                 {
-                    oEnt.UpgradeOpen();
                     Layer.UnLock(oEnt.LayerId, oTrans);
+                    oEnt.UpgradeOpen();
                     oEnt.Visible = isVis;
                     oEnt.Dispose();
                 }
