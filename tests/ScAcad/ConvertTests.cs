@@ -67,6 +67,8 @@ namespace Tests.ScAcad
             Assert.Equal(new[] { "x", "y" }, Convert.GetArrayOfStrings(Convert.GetList(new[] { "x", "y" })));
             Assert.Equal(new[] { 3.0, 2.5 }, Convert.GetArrayOfDoubles(new[] { LB, T(LispDataType.Int16, (short)3), T(LispDataType.Double, 2.5), LE }));
             Assert.Equal(new[] { pt }, Convert.GetArrayOfPoints(new[] { T(LispDataType.Point3d, pt) }));
+            // the array after a leading argument, no list
+            Assert.Equal(new[] { 1, 2, 3.5 }, Convert.GetArrayOfDoubles(new[] { T(LispDataType.Text, "MODE"), T(LispDataType.Double, 1.0), T(LispDataType.Double, 2.0), T(LispDataType.Double, 3.5) }, 1));
             // anything of another type spoils the array
             Assert.Null(Convert.GetArrayOfStrings(rb));
             Assert.Null(Convert.GetArrayOfDoubles(rb));

@@ -18,6 +18,12 @@ namespace Tests.ScAcad
             return Drawing.Pline(true, x, y, 0, x + 10, y, 0, x + 10, y + 10, 1, x, y + 10, 0);
         }
 
+        // 10 x 5 rectangle from (x,0), counterclockwise
+        private static PlineSegmentCollection Rect(double x)
+        {
+            return new PlineSegmentCollection(new[] { P(x, 0), P(x + 10, 0), P(x + 10, 5), P(x, 5), P(x, 0) });
+        }
+
         private static Point3d P(double x, double y, double z = 0)
         {
             return new Point3d(x, y, z);
@@ -48,6 +54,10 @@ namespace Tests.ScAcad
                 Assert.True(lstSegs.Contains(P(5, 5)));
                 Assert.True(lstSegs.Contains(P(10, 5)));
                 Assert.False(lstSegs.Contains(P(12, 5)));
+                // the ray from (7,5) meets the diamond's vertex (0,5): one crossing
+                Assert.True(new PlineSegmentCollection(new[] { P(5, 0), P(10, 5), P(5, 10), P(0, 5), P(5, 0) }).Contains(P(7, 5)));
+                // equal in area and length, yet apart
+                Assert.False(Rect(0).Contains(Rect(50)));
 
                 Near(P(5, 15), lstSegs.ClosestPointTo(P(5, 20)));
                 PointOnSegment3d oOn = lstSegs.ClosestSegmentTo(P(5, 20));
@@ -220,6 +230,13 @@ namespace Tests.ScAcad
                 Assert.False(lstDoubled.HasGeometricErrors);
                 Assert.Equal(100, lstDoubled.Area, 12);
                 Assert.Equal(new[] { 0, 1, 2, 3 }, lstDoubled.Select(s => s.Id));
+                // an open polyline keeps its last segment once: 6 + 6
+                Point3d[] arrOpen = { P(0, 0), P(6, 0), P(6, 0), P(6, 6) };
+                PlineSegmentCollection lstOpen = new PlineSegmentCollection(arrOpen), lstOpenTol = new PlineSegmentCollection(arrOpen);
+                lstOpen.CleanDoubles();
+                lstOpenTol.CleanDoublesByTolerance(0.1);
+                Assert.Equal(new[] { P(0, 0), P(6, 0), P(6, 6) }, lstOpen.Vertices);
+                Assert.Equal(12, lstOpenTol.Length, 9);
 
                 // a half circle of radius 5 in steps of 10 degrees: 18 chords of 10 sin 5°, their ends on the circle
                 var lstHalf = new PlineSegmentCollection { new PlineSegment(P(0, 0), P(10, 0), 1) };
@@ -231,6 +248,8 @@ namespace Tests.ScAcad
                 Near(P(5, -5), lstChords[9].Start);
                 // without a step angle the drawing's setting of 5 degrees is taken
                 Assert.Equal(36, lstHalf.GetSegments().Count);
+                // the approximated rectangle keeps the ids 0..3: its right side is segment 1
+                Assert.Equal(1, new PlineSegmentCollection(Rect(0), 5).ClosestSegmentTo(P(13, 4)).Segment.Id);
             }
         }
 
@@ -241,6 +260,8 @@ namespace Tests.ScAcad
             Assert.Equal(-1, ArcBulge.GetBulge(P(0, 0), P(5, 5), P(10, 0)), 12);
             Assert.Equal(0, ArcBulge.GetBulge(P(0, 0), P(5, 0), P(10, 0)));
             Assert.Equal(Math.Sqrt(2) - 1, ArcBulge.GetBulge(P(5, 0), P(0, 5), P(0, 0), false), 12);
+            // a quarter circle counterclockwise over the chord (0,0)-(4,0): radius 2 sqrt 2, centre 2 left of the chord
+            Near(P(2, 2), new PlineSegment(P(0, 0), P(4, 0), Math.Tan(Math.PI / 8)).Center);
 
             Assert.Equal(Angle.Grd2Rad(20), Angle.Delta(Angle.Grd2Rad(350), Angle.Grd2Rad(10)), 12);
             Assert.Equal(-Math.PI / 2, Angle.Delta(P(0, 0), P(10, 0), P(10, -10)), 12);
@@ -251,6 +272,9 @@ namespace Tests.ScAcad
             Assert.True(Points.IsClockwise(lstSquare.Cast<Point3d>().Reverse().ToArray()));
             Assert.True(Points.Contains(lstSquare, P(5, 5)));
             Assert.False(Points.Contains(lstSquare, P(15, 5)));
+            // 5.6 + 4.6 > 10: past the triangle's side x + y = 10
+            Assert.False(Points.Contains(new Point3dCollection { P(0, 0), P(10, 0), P(0, 10) }, P(5.6, 4.6)));
+            Assert.False(Points.Contains(new Point2dCollection { new Point2d(0, 0), new Point2d(10, 0), new Point2d(0, 10) }, new Point2d(5.6, 4.6)));
             Assert.True(Points.ContainsBySegment(lstSquare, new Point3dCollection { P(2, 1), P(9, 2) }));
             Assert.False(Points.ContainsBySegment(lstSquare, new Point3dCollection { P(1, 1), P(11, 2) }));
             Assert.Equal(P(5, 5), Points.Center3d(Points.Extents(lstSquare)));

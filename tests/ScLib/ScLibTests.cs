@@ -186,6 +186,10 @@ namespace Tests.ScLib
             ObjectId nExcluded = Add("ALK", "12", 2, 6, 6, 2);
             Add("ALK", "12", 1, 6, 1, 3);
             ObjectId nIdentic = Add("ALK", "12", 0, 0, 0, 10);
+            // apart: an island of 3 x 3 and one of 0.5 x 0.5 nested in it at fractional places
+            ObjectId nApart = Add("ALK", "11", 0, 100, 0, 10);
+            Add("ALK", "12", 0, 100.5, 0.5, 3);
+            Add("ALK", "12", 0, 101, 2.5, 0.5);
             using (Transaction oTr = _Dwg.Db.TransactionManager.StartTransaction())
             {
                 IslandData oData = Islands.Get((Curve)oTr.GetObject(nOuter, OpenMode.ForRead));
@@ -193,6 +197,7 @@ namespace Tests.ScLib
                 Assert.Equal(2, oData.Islands.Count);
                 Assert.Equal(new[] { nExcluded }, oData.Exclude.Cast<ObjectId>());
                 Assert.Equal(new[] { nIdentic }, oData.Identic.Cast<ObjectId>());
+                Assert.Equal(100 - 9, Islands.Get((Curve)oTr.GetObject(nApart, OpenMode.ForRead)).Area, 6);
             }
         }
 

@@ -166,7 +166,7 @@ namespace braraVia.AutoCAD
                     { ok = false; break; }
             }
             else
-                foreach (TypedValue value in arrArgs)
+                foreach (TypedValue value in arrArgs.Skip(nStart))
                     if (value.TypeCode == (short)LispDataType.Text)
                         lstRet.Add(((string)value.Value).ToString());
                     else
@@ -209,7 +209,7 @@ namespace braraVia.AutoCAD
                     { ok = false; break; }
             }
             else
-                foreach (TypedValue value in arrArgs)
+                foreach (TypedValue value in arrArgs.Skip(nStart))
                     if (value.TypeCode == (short)LispDataType.Double || value.TypeCode == (short)LispDataType.Int16)
                         lstRet.Add(System.Convert.ToDouble(value.Value));
                     else
@@ -258,7 +258,7 @@ namespace braraVia.AutoCAD
                     { ok = false; break; }
             }
             else
-                foreach (TypedValue value in arrArgs)
+                foreach (TypedValue value in arrArgs.Skip(nStart))
                     if (value.TypeCode == (short)LispDataType.ObjectId)
                         lstRet.Add((ObjectId)(value.Value));
                     else
@@ -303,7 +303,7 @@ namespace braraVia.AutoCAD
                     { ok = false; break; }
             }
             else
-                foreach (TypedValue value in arrArgs)
+                foreach (TypedValue value in arrArgs.Skip(nStart))
                     if (value.TypeCode == (short)LispDataType.Point3d)
                         lstRet.Add((Point3d)(value.Value));
                     else

@@ -245,6 +245,7 @@ namespace braraVia.AutoCAD
                 if (!oSeg.IsZeroLength)
                     oSeg.GetSegments(reaAngDist).ForEach(oNew => Add(oNew as PlineSegment));
             }
+            ReIndex();
         }
 
         #endregion
@@ -799,7 +800,7 @@ namespace braraVia.AutoCAD
                 var oLast = Last;
                 bool bDoAdd = !Closed;
                 RemoveAll(oSeg => oSeg.IsZeroLength);
-                if (bDoAdd)
+                if (bDoAdd && !Contains(oLast))
                     Add(oLast);
                 ReIndex();
             }
@@ -817,7 +818,7 @@ namespace braraVia.AutoCAD
 
                 RemoveAll(oSeg => oSeg.ChordLength < nTolerance);
 
-                if (bDoAdd)
+                if (bDoAdd && !Contains(oLast))
                     Add(oLast);
                 ReIndex();
             }
@@ -907,7 +908,7 @@ namespace braraVia.AutoCAD
                 var lstGeom = oOtherSegs.GetVertices(-0.5);
                 if (Area == oOtherSegs.Area && Length == oOtherSegs.Length)
                 {
-                    var lstTemp = oOtherSegs.GetVertices(-0.5);
+                    var lstTemp = GetVertices(-0.5);
                     foreach (Point3d ptGeom in lstTemp)
                     {
                         if (!lstGeom.Contains(ptGeom))

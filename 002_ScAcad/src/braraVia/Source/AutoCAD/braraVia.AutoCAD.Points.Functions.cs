@@ -69,7 +69,7 @@ namespace braraVia.AutoCAD {
                         ptP2 = ptPrev;
                     }
                     if ((ptNext.X < ptPoint.X) == (ptPoint.X <= ptPrev.X) &&
-                        ((long)ptPoint.Y - (long)ptP1.Y) * (long)(ptP2.X - ptP1.X) < ((long)ptP2.Y - (long)ptP1.Y) * (long)(ptPoint.X - ptP1.X)) {
+                        (ptPoint.Y - ptP1.Y) * (ptP2.X - ptP1.X) < (ptP2.Y - ptP1.Y) * (ptPoint.X - ptP1.X)) {
                         blnResult = !blnResult;
                     }
                     ptPrev = ptNext;
@@ -112,7 +112,7 @@ namespace braraVia.AutoCAD {
                             ptP2 = ptPrev;
                         }
                         if ((ptNext.X < ptPoint.X) == (ptPoint.X <= ptPrev.X) &&
-                            ((long)ptPoint.Y - (long)ptP1.Y) * (long)(ptP2.X - ptP1.X) < ((long)ptP2.Y - (long)ptP1.Y) * (long)(ptPoint.X - ptP1.X)) {
+                            (ptPoint.Y - ptP1.Y) * (ptP2.X - ptP1.X) < (ptP2.Y - ptP1.Y) * (ptPoint.X - ptP1.X)) {
                             blnResult = !blnResult;
                         }
                         ptPrev = ptNext;

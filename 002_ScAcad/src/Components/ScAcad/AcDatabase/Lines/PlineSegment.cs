@@ -241,7 +241,7 @@ namespace braraVia.AutoCAD
                     double b = Math.Abs(_Bulge) * (cl / 2);
                     // i = c²/8b + b/2 - b
                     double i = cl * cl / (8 * b) + b / 2 - b;
-                    return Points.Polar(this.ChordMid, this.AngleToMid, i);
+                    return Points.Polar(this.ChordMid, this.AngleToMid, -i);
                 }
                 return ChordMid;
             }
@@ -504,8 +504,8 @@ namespace braraVia.AutoCAD
         public Boolean MeetsOrdinate(Double nY)
         {
             return
-                _Start.Y >= nY && nY >= _End.Y ||
-                _Start.Y <= nY && nY <= _End.Y;
+                _Start.Y > nY && nY >= _End.Y ||
+                _Start.Y <= nY && nY < _End.Y;
         }
         /// <summary>Moves this by a given vector.</summary>
         public void Move(Vector3d oVector)
