@@ -144,6 +144,7 @@ namespace Tests.ScAcad
                 Assert.Equal(new[] { nE }, TransientMarkers.GetMarkers(oDoc));
                 TransientMarkers.Remove(oDoc, nE);
                 Assert.False(TransientMarkers.HasMarkers(oDoc));
+                Assert.Empty(TransientMarkers.GetMarkers(oDoc));
             }
             TransientMarkers.Add(new Point3d(1, 1, 0), nMark, 2, 0, 1, false);
             TransientMarkers.Remove();

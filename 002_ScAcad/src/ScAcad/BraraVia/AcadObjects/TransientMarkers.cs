@@ -142,7 +142,7 @@ namespace braraVia.AutoCAD
         /// <returns>All markers</returns>
         public static List<long> GetMarkers(Document oDoc)
         {
-            return (from oMarker in Get(oDoc).Cast<TransientMarker>()
+            return (from oMarker in Get(oDoc)?.Cast<TransientMarker>() ?? new TransientMarker[0]
                     select oMarker.Id).ToList();
         }
 
@@ -166,7 +166,7 @@ namespace braraVia.AutoCAD
         /// <returns>All markers</returns>
         public static List<long> GetMarkers(Document oDoc, Point3d ptAtPosition)
         {
-            return (from oMarker in Get(oDoc).GetMarkers(ptAtPosition).Cast<TransientMarker>()
+            return (from oMarker in Get(oDoc)?.GetMarkers(ptAtPosition) ?? new List<TransientMarker>()
                     select oMarker.Id).ToList();
         }
 
@@ -178,7 +178,7 @@ namespace braraVia.AutoCAD
         /// <returns>All markers</returns>
         public static List<long> GetMarkers(Document oDoc, string strTag)
         {
-            return (from oMarker in Get(oDoc).GetMarkers(strTag).Cast<TransientMarker>()
+            return (from oMarker in Get(oDoc)?.GetMarkers(strTag) ?? new List<TransientMarker>()
                     select oMarker.Id).ToList();
         }
 
