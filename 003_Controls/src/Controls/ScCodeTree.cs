@@ -148,7 +148,7 @@ namespace braraVia.Controls
                 {
                     // Root-Objekte und deren Child-Objekte werden aus dieser Liste entfernt
                     while (_Objects.Count > 0)
-                        AddItem(Nodes, _Objects.Find(o => !_Objects.Exists(p => p.Code == o.Parent)));
+                        AddItem(Nodes, _Objects.Find(oObj => !_Objects.Exists(oParent => oParent.Code == oObj.Parent)));
                 }
                 #region Alte selektion übernehmen
                 _Objects.CopyFrom(oOld);

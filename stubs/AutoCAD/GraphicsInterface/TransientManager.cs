@@ -23,6 +23,7 @@ namespace Autodesk.AutoCAD.GraphicsInterface
         }
         public void UpdateTransient(Drawable drawable, IntegerCollection viewportNumbers)
         {
+            // the kept drawable is read back as it is now: there is nothing to redraw
         }
         public bool EraseTransient(Drawable drawable, IntegerCollection viewportNumbers) => Transients.Remove(Find(drawable));
         private Transient Find(Drawable drawable) => Transients.Find(oItem => ReferenceEquals(oItem.Drawable, drawable));

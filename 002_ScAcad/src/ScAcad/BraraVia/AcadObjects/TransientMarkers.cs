@@ -142,7 +142,7 @@ namespace braraVia.AutoCAD
         /// <returns>All markers</returns>
         public static List<long> GetMarkers(Document oDoc)
         {
-            return (from oMarker in Get(oDoc)?.Cast<TransientMarker>() ?? new TransientMarker[0]
+            return (from oMarker in Get(oDoc)?.Cast<TransientMarker>() ?? new List<TransientMarker>()
                     select oMarker.Id).ToList();
         }
 
