@@ -142,6 +142,9 @@ namespace Tests.ScAcad
             {
                 TransientMarkers.Add(new Point3d(2, 2, 0), Blocks.GetOrCreate("Mark"), 2, 0, 1, false);
                 Assert.Equal(new[] { nE }, TransientMarkers.GetMarkers(oDoc));
+                // a block definition's markers are those of its own drawing, not of the active one
+                Assert.True(TransientMarkers.HasMarkers(nMark));
+                Assert.Equal(new[] { nE }, TransientMarkers.GetMarkers(nMark));
                 TransientMarkers.Remove(oDoc, nE);
                 Assert.False(TransientMarkers.HasMarkers(oDoc));
                 Assert.Empty(TransientMarkers.GetMarkers(oDoc));
@@ -168,6 +171,11 @@ namespace Tests.ScAcad
             Assert.Equal(new[] { "Mark 1,1 15 1", "Mark 2,2 4 1" }, Shown());
             TransientMarkers.Update(_Dwg.Doc);
             Assert.Equal(new[] { "Mark 1,1 10 1", "Mark 2,2 4 1" }, Shown());
+            // updating a drawing that is not the active one scales its own markers to its own view
+            oEd.SetCurrentView(new ViewTableRecord { Height = 60 });
+            using (new Drawing("Other.dwg"))
+                TransientMarkers.Update(_Dwg.Doc);
+            Assert.Equal(new[] { "Mark 1,1 3 1", "Mark 2,2 4 1" }, Shown());
         }
     }
 }

@@ -154,7 +154,7 @@ namespace braraVia.AutoCAD
         /// <returns>All markers</returns>
         public static List<long> GetMarkers(ObjectId nBlockDef)
         {
-            return (from oMarker in Current.GetMarkers(nBlockDef).Cast<TransientMarker>()
+            return (from oMarker in Get(Docs.Get(nBlockDef))?.GetMarkers(nBlockDef) ?? new List<TransientMarker>()
                     select oMarker.Id).ToList();
         }
 
@@ -569,7 +569,7 @@ namespace braraVia.AutoCAD
             if (oDoc == null) oDoc = Docs.CurrentDoc;
 
             if (HasMarkers(oDoc))
-                Current.UpdateBlocks();
+                Get(oDoc).UpdateBlocks();
         }
 
         #endregion
