@@ -92,6 +92,8 @@ namespace Tests.ScLib
         [Fact]
         public void ExportToDbfWritesTheRecordsBesideTheDrawingElseDeletesTheTable()
         {
+            // a row left in the template does not reach the export
+            _Dbk.Append("statistic_overview.dbf", new DataRecord { { "SC_ID", "99" }, { "NUMBOFENT", 5 } });
             DataRecords lstData = new DataRecords { new DataRecord { { "SC_ID", "11" }, { "NUMBOFENT", 3 } }, new DataRecord { { "SC_ID", "12" }, { "NUMBOFENT", 1 } } };
             string strFile = Export.ExportToDbf(null, "statistic_overview", lstData, "_stat_ov");
             Assert.Equal(Path.Combine(_Dwg.Folder, "Planung", "Plan-1_stat_ov.dbf"), Dbk.Unix(strFile));
@@ -129,6 +131,7 @@ namespace Tests.ScLib
             Add("ALK", "11", 0, 2, 0, 1);
             Add("XYZ", "7", 0, 4, 0, 1);
             Add("ALK", "11", 0, 6, 0, 1);
+            _Dbk.Append("statistic_overview.dbf", new DataRecord { { "PROF_ID", "ALT" }, { "NUMBOFENT", 5 } });
             string strFile = Export.ReportSummaryDatabase(null);
             Assert.Equal(Path.Combine(_Dwg.Folder, "Planung", "Plan-1_stat_ov.dbf"), Dbk.Unix(strFile));
             Assert.Equal(new[]

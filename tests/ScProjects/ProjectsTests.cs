@@ -123,6 +123,7 @@ namespace Tests.ScProjects
         public void RecentProjectsAreSortedByPosition()
         {
             Assert.Null(RecentProjects.Items);
+            Assert.Empty(RecentProjects.List);
             Assert.Null(RecentProjects.Last);
 
             RegistryKey key = Registry.CurrentUser.CreateSubKey(ScProduct.ScRegistryKey + "\\Projekte");

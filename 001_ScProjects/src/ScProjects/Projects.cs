@@ -477,7 +477,7 @@ namespace braraVia.StadtCAD
 						if (folder.Name.ToUpper() == pFolder.Zeichnungen.ToUpper())
 							strResult = folder.Parent.Name;
 						else
-							strResult = folder.Name;
+							strResult = RecentProjects.Last ?? folder.Name;
 					}
 					else if (ProjectFolders.IsValidKey(strField))
 					{

@@ -69,7 +69,7 @@ namespace braraVia.StadtCAD
 		{
 			get
 			{
-				RecentProjects pProjects = RecentProjects.Items;
+				RecentProjects pProjects = RecentProjects.Items ?? new RecentProjects();
 				string[] sList = new string[pProjects.Count];
 				for (int pos = 0; pos < pProjects.Count; pos++)
 					sList[pos] = pProjects[pos].Name;

@@ -110,7 +110,7 @@ namespace braraVia.Controls
         /// </summary>
         private TreeNode Find(string strCode)
         {
-            TreeNode[] nodes = Nodes.Find(strCode, true);
+            TreeNode[] nodes = strCode != null && strCode != "" ? Nodes.Find(strCode, true) : null;
             if (nodes != null && nodes.Length > 0)
                 return nodes[0];
             else

@@ -117,7 +117,7 @@ namespace braraVia.Analyse
         {
           //... Datenbank leeren
           if ( DBServer.Count( db ) > 0 )
-            while ( !DBServer.NotEOF( db ) )
+            while ( DBServer.NotEOF( db ) )
             {
               DBServer.Delete( db );
               DBServer.Skip( db );
@@ -215,7 +215,7 @@ namespace braraVia.Analyse
         {
           //... Datenbank leeren
           if ( DBServer.Count( db ) > 0 )
-            while ( !DBServer.NotEOF( db ) )
+            while ( DBServer.NotEOF( db ) )
             {
               DBServer.Delete( db );
               DBServer.Skip( db );

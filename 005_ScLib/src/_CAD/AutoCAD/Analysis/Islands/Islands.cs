@@ -217,7 +217,8 @@ namespace braraVia.Analyse
 								}
 								catch (Exception e1)
 								{
-									String str1 = e1.Message;
+									_ValidData = false;
+									Docs.CurrentEd.WriteMessage("\n" + e1.Message + "\n");
 								}
 
 								Point3dCollection lstPoly = null;
