@@ -1,6 +1,8 @@
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
@@ -18,6 +20,17 @@ namespace Tests.ScAcad
         {
             string strKey = HostApplicationServices.Current.RegistryProductRootKey;
             Assert.Equal(new object[] { strKey, "18.2", 18.2, "<<Unnamed Profile>>" }, new object[] { AcadApp.AcadKey, AcadApp.AcadVer, AcadApp.AcadRel, AcadApp.AcadProfile });
+            // the release is read alike where a comma separates the decimals
+            CultureInfo oCulture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(18.2, typeof(AcadApp).GetMethod("GetAcadRel", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = oCulture;
+            }
             using (var dwg = new Drawing())
             {
                 string strSupport = Path.Combine(dwg.Folder, "Support"), strFonts = Path.Combine(dwg.Folder, "Fonts"), strInstall = Path.Combine(dwg.Folder, "Acad");

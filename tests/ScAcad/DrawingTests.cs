@@ -34,7 +34,7 @@ namespace Tests.ScAcad
                 var lstNames = new[] { "ScErrorCross", "ScErrorDouble", "ScFlag", "ScFilledSquare", "ScFilledTriangle", "ScArrowOpen", "ScCross" };
                 ObjectId[] arrIds = lstSymbols.Select(nType => Symbols.GetOrCreateSymbol(nType)).ToArray();
                 Assert.Equal(arrIds, lstSymbols.Select(nType => Symbols.GetOrCreateSymbol(nType, dwg.Db)));
-                Assert.True(Symbols.GetOrCreateSymbol(Symbols.SymbolType.ArrowFilled).IsNull);
+                ObjectId nFilled = Symbols.GetOrCreateSymbol(Symbols.SymbolType.ArrowFilled);
 
                 ObjectId nArrow = dwg.Add(new BlockReference(new Point3d(10, 10, 0), arrIds[5]));
                 using (Transaction oTr = Docs.NewTransaction)
@@ -55,6 +55,9 @@ namespace Tests.ScAcad
                     Extents3d oExt = Open<Entity>(oTr, nArrow).GeometricExtents;
                     Assert.Equal(new Point3d(10 - 2 * Math.Cos(Math.PI / 12), 10 - 2 * Math.Sin(Math.PI / 12), 0), oExt.MinPoint);
                     Assert.Equal(new Point3d(10, 10 + 2 * Math.Sin(Math.PI / 12), 0), oExt.MaxPoint);
+                    // the filled arrow: the open arrow's tip and ends closed (1/2 * 2 * 2 * sin 30 degrees) and filled
+                    arrParts = Open<BlockTableRecord>(oTr, nFilled).Cast<ObjectId>().Select(nId => Open<Entity>(oTr, nId)).ToArray();
+                    Assert.Equal(new object[] { "ScArrowFilled", 1.0, "Solid" }, new object[] { Open<BlockTableRecord>(oTr, nFilled).Name, Math.Round(((Polyline)arrParts[0]).Area, 9), ((Hatch)arrParts[1]).PatternName });
                     oTr.Commit();
                 }
             }

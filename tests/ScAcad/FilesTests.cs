@@ -24,7 +24,7 @@ namespace Tests.ScAcad
         {
             using (var dwg = new Drawing())
             {
-                Registry.CurrentUser.CreateSubKey(HostApplicationServices.Current.RegistryProductRootKey + @"\Profiles\<<Unnamed Profile>>\General").SetValue("ACAD", _Dir);
+                Registry.CurrentUser.CreateSubKey(HostApplicationServices.Current.RegistryProductRootKey + @"\Profiles\<<Unnamed Profile>>\General").SetValue("ACAD", _Dir + ";" + Path.Combine(_Dir, "Fehlt"));
                 // a metric drawing (MEASUREMENT 1) takes acadiso.*, not acad.*
                 File.WriteAllLines(Path.Combine(_Dir, "acad.lin"), new[] { "*INCH,Inch", "A,.5,-.25" });
                 File.WriteAllLines(Path.Combine(_Dir, "acadiso.lin"), new[] { ";; AutoCAD", "*DASHED,Dashed __ __", "A,12.7,-6.35", "", "*BORDER", "A,12.7,-6.35,0,-6.35" });

@@ -107,6 +107,7 @@ namespace braraVia.AutoCAD
 				case SymbolType.Square: { oBtr = GetOrCreateSquare( _db ); break; }
 				case SymbolType.Triangle: { oBtr = GetOrCreateTriangle( _db ); break; }
 				case SymbolType.ArrowOpen: { oBtr = GetOrCreateArrowOpen( _db ); break; }
+				case SymbolType.ArrowFilled: { oBtr = GetOrCreateArrowFilled( _db ); break; }
 				case SymbolType.Cross: { oBtr = GetOrCreateCross( _db ); break; }
 
 				default: break;
@@ -364,6 +365,42 @@ namespace braraVia.AutoCAD
 
 					oLine.Dispose();
 					oLine2.Dispose();
+					oBTR.Dispose();
+					}
+				oBT.Dispose();
+				oTr.Commit();
+				}
+
+			return oBtr;
+			}
+
+		public static ObjectId GetOrCreateArrowFilled( Database _db = null )
+			{
+			if( _db == null ) _db = Docs.CurrentDb;
+
+			ObjectId oBtr;
+			using( var oTr = _db.TransactionManager.StartTransaction() )
+				{
+				BlockTable? oBT = oTr.GetObject( _db.BlockTableId, OpenMode.ForWrite ) as BlockTable;
+				if( oBT.Has( "ScArrowFilled" ) )
+					oBtr = oBT[ "ScArrowFilled" ];
+				else
+					{
+					BlockTableRecord oBTR = new();
+					oBTR.Name = "ScArrowFilled";
+					oBTR.Origin = new Point3d( 0.0, 0.0, 0.0 );
+					oBtr = oBT.Add( oBTR );
+					oTr.AddNewlyCreatedDBObject( oBTR, true );
+
+					Polyline oPol = new Polyline();
+					oPol.AddVertexAt( 0, Point2d.Origin, 0.0, 0.0, 0.0 );
+					oPol.AddVertexAt( 1, Points.Polar( Point2d.Origin, Angle.Grd2Rad( 180.0 - 15.0 ), 2.0 ), 0.0, 0.0, 0.0 );
+					oPol.AddVertexAt( 2, Points.Polar( Point2d.Origin, Angle.Grd2Rad( 180.0 + 15.0 ), 2.0 ), 0.0, 0.0, 0.0 );
+					oPol.Closed = true;
+					AddToBlock( oTr, oBTR, _db, oPol );
+					var oH = CreateSolid( oTr, oBTR, _db, new ObjectIdCollection( new ObjectId[] { oPol.ObjectId } ) );
+					oH.Dispose();
+					oPol.Dispose();
 					oBTR.Dispose();
 					}
 				oBT.Dispose();

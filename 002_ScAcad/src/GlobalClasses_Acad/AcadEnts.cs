@@ -283,7 +283,7 @@ namespace braraVia.AutoCAD
                 foreach (string strSearchPath in AcadApp.AcadSearchPaths)
                     {
                     DirectoryInfo di = new DirectoryInfo(strSearchPath);
-                    FileInfo[] lstFI = di.GetFiles("*.lin");
+                    FileInfo[] lstFI = di.Exists ? di.GetFiles("*.lin") : null;
                     if (lstFI != null && lstFI.Length > 0)
                         { foreach (FileInfo fi in lstFI) if (FileMatchesToSetting(fi.FullName, isIso)) lstLTFiles.Add(fi.FullName); }
                     }
@@ -381,7 +381,7 @@ namespace braraVia.AutoCAD
                 foreach (string strSearchPath in AcadApp.AcadSearchPaths)
                     {
                     DirectoryInfo di = new DirectoryInfo(strSearchPath);
-                    FileInfo[] lstFI = di.GetFiles("*.pat");
+                    FileInfo[] lstFI = di.Exists ? di.GetFiles("*.pat") : null;
                     if (lstFI != null && lstFI.Length > 0)
                         { foreach (FileInfo fi in lstFI) if (FileMatchesToSetting(fi.FullName, isIso)) lstHatchFiles.Add(fi.FullName); }
                     }
@@ -667,7 +667,7 @@ namespace braraVia.AutoCAD
     public static class AcadApp
         {
         private static double GetAcadRel()
-            { return System.Convert.ToDouble(_AcadVer); }
+            { return System.Convert.ToDouble(_AcadVer, System.Globalization.CultureInfo.InvariantCulture); }
 
         #region internals
         private static string _AcadKey = HostApplicationServices.Current.RegistryProductRootKey;

@@ -35,8 +35,8 @@ namespace braraVia.AutoCAD
                 string lpcTmpFile = ZLIB.Compress(strInput);
                 if (File.Exists(lpcTmpFile))
                 {
-                    Stream lpsReader = File.OpenRead(lpcTmpFile);
                     Stream lpsWriter = File.Create(strOutput);
+                    Stream lpsReader = File.OpenRead(lpcTmpFile);
 
                     NumberStyles enumNumbers = NumberStyles.HexNumber;
 
@@ -75,11 +75,11 @@ namespace braraVia.AutoCAD
             if (File.Exists(strInput))
             {
                 //erst den decodierten Bereich in temporaere Datei kopieren
-                string lpcTmpSource = Path.GetTempFileName();
-                Stream lpsWriter = File.Create(lpcTmpSource);
-
                 Stream lpsReader = File.OpenRead(strInput);
                 lpsReader.Position = PlotParamHeader.Length; // Länge des PC3-Headers
+
+                string lpcTmpSource = Path.GetTempFileName();
+                Stream lpsWriter = File.Create(lpcTmpSource);
 
                 int intData;
                 try
@@ -115,11 +115,11 @@ namespace braraVia.AutoCAD
             if (File.Exists(strInput))
             {
                 //erst den decodierten Bereich in temporaere Datei kopieren
-                string lpcTmpSource = Path.GetTempFileName();
-                Stream lpsWriter = File.Create(lpcTmpSource);
-
                 Stream lpsReader = File.OpenRead(strInput);
                 lpsReader.Position = PlotParamHeader.Length; // Länge des PC3-Headers
+
+                string lpcTmpSource = Path.GetTempFileName();
+                Stream lpsWriter = File.Create(lpcTmpSource);
 
                 int intData;
                 try

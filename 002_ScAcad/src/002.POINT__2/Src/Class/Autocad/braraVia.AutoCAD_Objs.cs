@@ -502,9 +502,10 @@ namespace braraVia.AutoCAD
                 Entity oEnt = oTrans.GetObject(oObj, OpenMode.ForRead) as Entity;
                 if (oEnt.Visible != isVis)
                 {
-                    Layer.UnLock(oEnt.LayerId, oTrans);
+                    bool bUnlocked = Layer.UnLock(oEnt.LayerId, oTrans);
                     oEnt.UpgradeOpen();
                     oEnt.Visible = isVis;
+                    if (bUnlocked) ((LayerTableRecord)oTrans.GetObject(oEnt.LayerId, OpenMode.ForWrite)).IsLocked = true;
                     oEnt.Dispose();
                 }
                 oTrans.Commit();
