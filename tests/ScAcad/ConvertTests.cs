@@ -109,14 +109,19 @@ namespace Tests.ScAcad
             Assert.Null(Convert.GetRecords(List(arrPlain)));
             Assert.Null(Convert.GetAssociatedLists(List(arrPlain)));
 
-            // to LISP: ((key . value) ...), each pair written key, dot, value
+            // to LISP: ((key . value) ...), each pair written as AutoCAD hands it, and read back alike
             TypedValue[] arrWritten = Convert.GetRecord(new DataRecord { { "NAME", "Hafen" }, { "NR", 7 } }).AsArray();
-            Assert.Equal(List(new[] { LB, T(LispDataType.Text, "NAME"), Dot, T(LispDataType.Text, "Hafen"), LE },
-                new[] { LB, T(LispDataType.Text, "NR"), Dot, T(LispDataType.Int32, 7), LE }), arrWritten);
+            Assert.Equal(List(Pair("NAME", T(LispDataType.Text, "Hafen")), Pair("NR", T(LispDataType.Int32, 7))), arrWritten);
+            Assert.Equal(new object[] { "Hafen", 7 }, Convert.GetRecord(arrWritten).Values);
+            Assert.Equal(7, Convert.GetAssociatedList(arrWritten)["NR"]);
             Assert.Equal(List(arrWritten), Convert.GetRecords(new DataRecords { new DataRecord { { "NAME", "Hafen" }, { "NR", 7 } } }).AsArray());
-            Assert.Equal(List(new[] { LB, T(LispDataType.Text, "NR"), Dot, T(LispDataType.Int32, 7), LE }), Convert.GetRecordset(new Hashtable { { "NR", 7 } }).AsArray());
-            Assert.Equal(List(List(new[] { LB, T(LispDataType.Text, "NR"), Dot, T(LispDataType.Int32, 7), LE })),
-                Convert.GetRecordsets(new List<Hashtable> { new Hashtable { { "NR", 7 } } }).AsArray());
+            Assert.Equal("Hafen", Convert.GetRecords(List(arrWritten))[0]["NAME"]);
+            Assert.Equal(List(Pair("NR", T(LispDataType.Int32, 7))), Convert.GetRecordset(new Hashtable { { "NR", 7 } }).AsArray());
+            Assert.Equal(7, Convert.GetAssociatedLists(Convert.GetRecordsets(new List<Hashtable> { new Hashtable { { "NR", 7 } } }).AsArray())[0]["NR"]);
+            // as text, a value of nil stays nil
+            var rbText = new ResultBuffer();
+            Convert.AddRecordStringValues(rbText, new DataRecord { { "NR", 7 }, { "FREI", null } });
+            Assert.Equal(List(Pair("NR", T(LispDataType.Text, "7")), Pair("FREI", T(LispDataType.Nil))), rbText.AsArray());
             Assert.Null(Convert.GetRecord(new DataRecord()));
         }
     }

@@ -287,6 +287,10 @@ namespace Tests.ScAcad
                     // a key holding the other kind of object gives none
                     Assert.Null(ExtDic.GetOrCreateXrecord(oTr, oExt, "Sub"));
                     Assert.Null(ExtDic.GetOrCreateDictionary(oTr, oSub, "Width"));
+                    // and its first value is the default, setting one leaves the key as it was
+                    Assert.Equal(2.5, ExtDic.GetFirstValue(oTr, oExt, "Sub", 2.5));
+                    ExtDic.SetFirstValue(oTr, oExt, "Sub", 1.0);
+                    Assert.Equal(oSub.ObjectId, ExtDic.GetDictionary(oTr, oExt, "Sub").ObjectId);
                     oTr.Commit();
                 }
             }

@@ -397,6 +397,7 @@ namespace braraVia.AutoCAD
                         (sPropName != null && oPropValue == null) &&
                         (nTypeCode == (short)LispDataType.Text ||
                         nTypeCode == (short)LispDataType.Int16 ||
+                        nTypeCode == (short)LispDataType.Int32 ||
                         nTypeCode == (short)LispDataType.Double ||
                         nTypeCode == (short)LispDataType.ObjectId)
                         )
@@ -589,25 +590,22 @@ namespace braraVia.AutoCAD
         {
             ListBegin(rbRes);
             rbRes.Add(GetTypedValue(oItem.Key));
-            ListDotted(rbRes);
             rbRes.Add(GetTypedValue(oItem.Value));
-            ListEnd(rbRes);
+            ListDotted(rbRes);
         }
         public static void AddDottedPair(ResultBuffer rbRes, System.Collections.Generic.KeyValuePair<string, object> oItem)
         {
             ListBegin(rbRes);
             rbRes.Add(GetTypedValue(oItem.Key));
-            ListDotted(rbRes);
             rbRes.Add(GetTypedValue(oItem.Value));
-            ListEnd(rbRes);
+            ListDotted(rbRes);
         }
         public static void AddDottedPair(ResultBuffer rbRes, object oKey, object oValue)
         {
             ListBegin(rbRes);
             rbRes.Add(GetTypedValue(oKey));
-            ListDotted(rbRes);
             rbRes.Add(GetTypedValue(oValue));
-            ListEnd(rbRes);
+            ListDotted(rbRes);
         }
         /// <summary>
         ///  Converts any .Net array to a ResultBuffer for Lisp 
@@ -720,7 +718,7 @@ namespace braraVia.AutoCAD
         {
             ListBegin(rbRes);
             foreach (KeyValuePair<string, object> item in oRec)
-                AddDottedPair(rbRes, item.Key, item.Value.ToString());
+                AddDottedPair(rbRes, item.Key, item.Value?.ToString());
             ListEnd(rbRes);
         }
 
@@ -782,6 +780,7 @@ namespace braraVia.AutoCAD
                         sCurrentPropName != null && oCurrentPropValue == null &&
                         (nTypeCode == (short)LispDataType.Text ||
                         nTypeCode == (short)LispDataType.Int16 ||
+                        nTypeCode == (short)LispDataType.Int32 ||
                         nTypeCode == (short)LispDataType.Double)
                         )
                     {

@@ -157,7 +157,8 @@ namespace braraVia.AutoCAD
 
     public static bool IsSym(string strName)
     {
-      return braraVia.AutoCAD.Lisp.GetSym(strName) != (ResultBuffer) null;
+      using (ResultBuffer resultBuffer = braraVia.AutoCAD.Lisp.GetSym(strName))
+        return resultBuffer != (ResultBuffer) null;
     }
 
     public static ResultBuffer GetSym(string strName)
@@ -189,6 +190,7 @@ namespace braraVia.AutoCAD
       if (doInitDlg)
         braraVia.AutoCAD.Lisp.acedInitDialog(true);
       braraVia.AutoCAD.Lisp.acedCmd(unmanagedObject);
+      resultBuffer.Dispose();
     }
 
     public static bool IsRegenCmd(string strCmd)

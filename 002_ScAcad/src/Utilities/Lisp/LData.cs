@@ -29,10 +29,10 @@ namespace braraVia.AutoCAD {
 				strExpr = "(vlax-ldata-put (vlax-ename->vla-object (handent \"" + LData.EscapeLisp(strHandle) + "\")) \"" + LData.EscapeLisp(strKey) + "\" \"" + LData.EscapeLisp(strNewValue) + "\")";
 
 			object oResult = Lisp.VLispExecute(strExpr);
-			if (oResult.GetType() == typeof(string))
+			if (oResult?.GetType() == typeof(string))
 				strReturn = oResult.ToString();
 
-			else if (oResult.GetType() == typeof(bool) && (bool)oResult)
+			else if (oResult?.GetType() == typeof(bool) && (bool)oResult)
 				strReturn = "";
 
 			return strReturn;

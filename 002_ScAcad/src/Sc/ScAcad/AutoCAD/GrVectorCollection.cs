@@ -63,6 +63,7 @@ namespace braraVia.AutoCAD
                     orRb.Add(Convert.GetTypedValue(oVector.End));
                 }
                 GrVectorCollection.acedGrVecs(orRb.UnmanagedObject, null);
+                orRb.Dispose();
             }
         }
         public void Draw(int nColor)

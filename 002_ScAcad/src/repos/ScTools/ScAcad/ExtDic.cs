@@ -235,8 +235,9 @@ namespace braraVia.AutoCAD
         )
         {
             object uRet = null;
-            if (oRec.Data != null)
-                uRet = oRec.Data.AsArray()[0].Value;
+            using (ResultBuffer oData = oRec.Data)
+                if (oData != null)
+                    uRet = oData.AsArray()[0].Value;
 
             if (oDefault != null && uRet != null) // Just check the limited data we need to check (not the three boxed values!)
                 if ((uRet.GetType() != oDefault.GetType()))
@@ -257,8 +258,11 @@ namespace braraVia.AutoCAD
         {
             object uRet = null;
             Xrecord oRec = GetOrCreateXrecord(_tr, oDic, strKey);
-            if (oRec.Data != null)
-                uRet = oRec.Data.AsArray()[0].Value;
+            if (oRec == null)
+                return oDefault;
+            using (ResultBuffer oData = oRec.Data)
+                if (oData != null)
+                    uRet = oData.AsArray()[0].Value;
 
             if (oDefault != null && uRet != null) // Just check the limited data we need to check (not the three boxed values!)
                 if ((uRet.GetType() != oDefault.GetType()))
@@ -312,6 +316,8 @@ namespace braraVia.AutoCAD
         )
         {
             Xrecord oRec = GetOrCreateXrecord(_tr, oDic, strKey);
+            if (oRec == null)
+                return;
             try
             {
                 if (oRec.IsWriteEnabled == false)

@@ -107,8 +107,7 @@ namespace braraVia.AutoCAD
             bool iOk = false;
             try
             {
-                acedSetEnv(strVar, strVal);
-                iOk = true;
+                iOk = acedSetEnv(strVar, strVal) == 5100;
             }
             catch (System.Exception E)
             {
