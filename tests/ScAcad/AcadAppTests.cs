@@ -144,6 +144,9 @@ namespace Tests.ScAcad
                 Assert.Equal(600, View.CurrentSize(), 9);
                 View.EnsureVisible(new Point3d(2000, 150, 0));
                 Assert.True(View.IsVisible(new Point3d(2000, -100, 0)));
+                // extents wider than the view but not higher are zoomed to as well
+                View.EnsureVisible(new Extents3d(new Point3d(0, 0, 0), new Point3d(5000, 100, 0)));
+                Assert.True(View.IsVisible(new Extents3d(new Point3d(0, 0, 0), new Point3d(5000, 100, 0))));
 
                 // in model space none; in a layout paper space alone, or all of its viewports when one of them is active
                 Assert.Empty(View.GetViewportNumbers());

@@ -116,6 +116,8 @@ namespace Tests.ScAcad
             Assert.Equal(new Point3d(0, 3, 0), oLine.StartPoint);
 
             Assert.True(TransientMarkers.SetColor(oDoc, nC, 6) && TransientMarkers.SetColor(oDoc, lstD, 5) && !TransientMarkers.SetColor(oDoc, 999, 6));
+            // without a drawing the active one is meant
+            Assert.True(TransientMarkers.SetColor(nId: nA, nACI: 1) && TransientMarkers.SetColor(lstMarkers: new[] { nA }.ToList(), nACI: 1));
             Assert.Equal(6, oLine.ColorIndex);
             Assert.Equal(new[] { "Mark 1,1 2 1", "Mark 3,3 2 6", "Pin 2,2 2 2", "Pin 3,3 2 5", "Pin 4,4 2 5", "Pin 5,5 2 5" }, Shown());
 
@@ -166,7 +168,10 @@ namespace Tests.ScAcad
             Assert.Equal(new[] { "Mark 1,1 5 1", "Mark 2,2 4 1" }, Shown());
             oEd.SetCurrentView(new ViewTableRecord { Height = 300 });
             Assert.Equal(new[] { "Mark 1,1 15 1", "Mark 2,2 4 1" }, Shown());
-            TransientMarkers.SetAutoScale(_Dwg.Doc, false);
+            // without a drawing the active one is meant
+            Assert.True(TransientMarkers.GetAutoScale());
+            TransientMarkers.SetAutoScale(doAutoScale: false);
+            Assert.False(TransientMarkers.GetAutoScale(_Dwg.Doc));
             oEd.SetCurrentView(new ViewTableRecord { Height = 200 });
             Assert.Equal(new[] { "Mark 1,1 15 1", "Mark 2,2 4 1" }, Shown());
             TransientMarkers.Update(_Dwg.Doc);

@@ -208,7 +208,7 @@ namespace braraVia.AutoCAD {
 		}
 
 		public static void Remove(Curve oPoly) {
-			if (Has(oPoly)) PlineErrorMarkerCollection.Get(oPoly).Remove();
+			if (Has(oPoly)) PlineErrorMarkerCollection.Get(oPoly).Remove(oPoly);
 			PlineErrorMarkerCollection.Purge(Docs.Get(oPoly));
 		}
 

@@ -62,7 +62,7 @@ namespace braraVia.AutoCAD
                 Point3d ptMax = oExt.MaxPoint;
                 ViewTableRecord vtr = Docs.CurrentEd.GetCurrentView();
 
-                if ((ptMax.Y - ptMin.Y) > vtr.Height)
+                if ((ptMax.Y - ptMin.Y) > vtr.Height || (ptMax.X - ptMin.X) > vtr.Width)
                 {
                     double nAdj = 1.1;
                     vtr = new ViewTableRecord();

@@ -475,6 +475,7 @@ namespace braraVia.AutoCAD
         public static bool GetAutoScale(Document oDoc = null)
         {
             InitTransientManager();
+            if (oDoc == null) oDoc = Docs.CurrentDoc;
 
             if (HasMarkers(oDoc))
                 return Get(oDoc).AutoScale;
@@ -490,6 +491,7 @@ namespace braraVia.AutoCAD
         public static void SetAutoScale(Document oDoc = null, bool doAutoScale = true)
         {
             InitTransientManager();
+            if (oDoc == null) oDoc = Docs.CurrentDoc;
 
             if (HasMarkers(oDoc))
                 Get(oDoc).AutoScale = doAutoScale;
@@ -507,6 +509,7 @@ namespace braraVia.AutoCAD
             bool doReturn = false;
 
             InitTransientManager();
+            if (oDoc == null) oDoc = Docs.CurrentDoc;
 
             if (HasMarkers(oDoc))
             {
@@ -535,6 +538,7 @@ namespace braraVia.AutoCAD
             if (lstMarkers != null && lstMarkers.Count > 0)
             {
                 InitTransientManager();
+                if (oDoc == null) oDoc = Docs.CurrentDoc;
 
                 if (HasMarkers(oDoc))
                 {
