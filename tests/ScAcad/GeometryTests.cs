@@ -50,6 +50,8 @@ namespace Tests.ScAcad
                 Near(P(5, 15), lstSegs[2].Mid);
                 Near(P(0, 0), lstSegs.Extents.MinPoint);
                 Near(P(10, 15), lstSegs.Extents.MaxPoint);
+                // away from the origin the extents hold the segments alone
+                Near(P(50, 0), Rect(50).Extents.MinPoint);
 
                 Assert.True(lstSegs.Contains(P(5, 5)));
                 Assert.True(lstSegs.Contains(P(10, 5)));
@@ -141,6 +143,22 @@ namespace Tests.ScAcad
                 Assert.Equal(100 + 12.5 * Math.PI, lst2d.Area, 9);
                 Assert.Equal(30 + 5 * Math.PI, lst2d.Length, 9);
                 Assert.Equal(new[] { P(0, 0, 2), P(10, 0, 2), P(10, 10, 2), P(0, 10, 2) }, lst2d.Vertices);
+                // the segment of a closed 2d polyline's last vertex closes on its first, an open one's ends where it starts
+                var oTri = new Polyline2d { Closed = true };
+                foreach (var pt in new[] { P(5, 5), P(15, 5), P(15, 15) })
+                    oTri.AppendVertex(new Vertex2d(pt, 0, 0, 0, 0));
+                Assert.Equal(new[] { P(15, 15), P(5, 5) }, new[] { new PlineSegment(oTri, 2).Start, new PlineSegment(oTri, 2).End });
+                oTri.Closed = false;
+                Assert.True(new PlineSegment(oTri, 2).IsZeroLength);
+                // a cubic spline-fit 2d polyline runs along its fit points, not over its frame: a Bezier curve here, its middle (15,5)
+                var oFitPoly = new Polyline2d();
+                foreach (var pt in new[] { P(0, 0), P(10, 10), P(20, 0), P(30, 10) })
+                    oFitPoly.AppendVertex(new Vertex2d(pt, 0, 0, 0, 0));
+                oFitPoly.SplineFit(Poly2dType.CubicSplinePoly, 8);
+                var lstFit2d = new PlineSegmentCollection(oFitPoly);
+                Assert.Equal(8, lstFit2d.Count);
+                Near(P(15, 5), lstFit2d[4].Start);
+                Assert.Equal(oFitPoly.GetDistanceAtParameter(oFitPoly.EndParam), lstFit2d.Length, 9);
 
                 var oPoly3d = new Polyline3d();
                 foreach (var pt in new[] { P(0, 0, 0), P(3, 0, 4), P(3, 12, 9) })
@@ -158,6 +176,11 @@ namespace Tests.ScAcad
                 Assert.True(lstEllipse.HasBulges);
                 Assert.Equal(1, lstEllipse.Area / (50 * Math.PI), 3);
                 Assert.Equal(1, lstEllipse.Length / 48.442, 3);
+                // its upper half, open: to (-10,0), half as long
+                var lstHalfEllipse = new PlineSegmentCollection((Curve)new Ellipse(P(0, 0), Vector3d.ZAxis, new Vector3d(10, 0, 0), 0.5, 0, Math.PI));
+                Assert.False(lstHalfEllipse.Closed);
+                Near(P(-10, 0), lstHalfEllipse.End);
+                Assert.Equal(0.5, lstHalfEllipse.Length / lstEllipse.Length, 3);
 
                 // spline through 16 points of a circle of radius 10: area about 100 pi
                 var lstFit = new Point3dCollection();
@@ -175,6 +198,14 @@ namespace Tests.ScAcad
                 Assert.False(lstOpen.Closed);
                 Assert.Equal(100, lstOpen.Area, 12);
                 Assert.True(lstOpen.Clockwise == false && lstOpen.NumberOfVertices == 4);
+
+                // a chord tolerance of 0 in the drawing's settings: the ellipse is divided as by the standard tolerance
+                var oSettings = braraVia.StadtCAD.CleanupSettings.FromDwg;
+                oSettings.ToleranceChordToSpline = 0;
+                oSettings.Save();
+                var oRead = System.Threading.Tasks.Task.Run(() => new PlineSegmentCollection((Curve)new Ellipse(P(0, 0), Vector3d.ZAxis, new Vector3d(10, 0, 0), 0.5, 0, 2 * Math.PI)));
+                Assert.True(oRead.Wait(30000), "hangs");
+                Assert.Equal(lstEllipse.Count, oRead.Result.Count);
             }
         }
 
@@ -260,6 +291,8 @@ namespace Tests.ScAcad
             Assert.Equal(-1, ArcBulge.GetBulge(P(0, 0), P(5, 5), P(10, 0)), 12);
             Assert.Equal(0, ArcBulge.GetBulge(P(0, 0), P(5, 0), P(10, 0)));
             Assert.Equal(Math.Sqrt(2) - 1, ArcBulge.GetBulge(P(5, 0), P(0, 5), P(0, 0), false), 12);
+            // clockwise from (5,0) to (0,5): three quarters of the circle
+            Assert.Equal(-(Math.Sqrt(2) + 1), ArcBulge.GetBulge(P(5, 0), P(0, 5), P(0, 0), true), 12);
             // a quarter circle counterclockwise over the chord (0,0)-(4,0): radius 2 sqrt 2, centre 2 left of the chord
             Near(P(2, 2), new PlineSegment(P(0, 0), P(4, 0), Math.Tan(Math.PI / 8)).Center);
 

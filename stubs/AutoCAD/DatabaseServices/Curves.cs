@@ -458,6 +458,35 @@ namespace Autodesk.AutoCAD.DatabaseServices
             base.OnAdded();
             _Vertices.Where(v => v.Database == null).ToList().ForEach(v => Database.Add(v, ObjectId));
         }
+        // the vertices become the frame (control points) of a uniform quadratic or cubic B-spline, an open one clamped to its end points;
+        // its points, splineSegs per span, follow the frame as fit vertices
+        public void SplineFit(Poly2dType splineType, int splineSegs)
+        {
+            AssertWriteEnabled();
+            List<Vertex2d> lstFrame = _Vertices.Where(v => !v.IsErased).ToList();
+            int p = splineType == Poly2dType.QuadSplinePoly ? 2 : 3;
+            if (lstFrame.Count <= p || splineSegs < 1) throw new Runtime.Exception(ErrorStatus.InvalidInput);
+            // a closed frame goes on with its first p points
+            List<Point3d> lstCtrl = lstFrame.Concat(_Closed ? lstFrame.Take(p) : Enumerable.Empty<Vertex2d>()).Select(v => v.Position).ToList();
+            int m = lstCtrl.Count;
+            double[] arrKnots = Enumerable.Range(0, m + p + 1).Select(j => _Closed ? j : Math.Max(0, Math.Min(j - p, m - p))).Select(j => (double)j).ToArray();
+            lstFrame.ForEach(v => v.VertexType = Vertex2dType.SplineControlVertex);
+            for (int k = 0; k <= (m - p) * splineSegs - (_Closed ? 1 : 0); k++)
+            {
+                // de Boor in the span s that holds u
+                double u = arrKnots[p] + (double)k / splineSegs;
+                int s = p;
+                while (s < m - 1 && u >= arrKnots[s + 1]) s++;
+                Point3d[] arrD = lstCtrl.Skip(s - p).Take(p + 1).ToArray();
+                for (int r = 1; r <= p; r++)
+                    for (int j = p; j >= r; j--)
+                        arrD[j] = arrD[j - 1] + (arrD[j] - arrD[j - 1]) * ((u - arrKnots[j + s - p]) / (arrKnots[j + 1 + s - r] - arrKnots[j + s - p]));
+                var oFit = new Vertex2d(arrD[p], 0, 0, 0, 0) { VertexType = Vertex2dType.SplineFitVertex };
+                _Vertices.Add(oFit);
+                if (Database != null) Database.Add(oFit, ObjectId);
+            }
+            _PolyType = splineType;
+        }
         public IEnumerator GetEnumerator() => _Vertices.Where(v => !v.IsErased).Select(v => v.Database == null ? (object)v : v.ObjectId).GetEnumerator();
         // the curve runs through the vertices that are not spline frame points
         internal override List<Pc> Pieces() => Chain(_Vertices.Where(v => !v.IsErased && v.VertexType != Vertex2dType.SplineControlVertex)

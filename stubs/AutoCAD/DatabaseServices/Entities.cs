@@ -59,7 +59,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             {
                 List<Pc> lstPieces = Geo();
                 if (lstPieces.Count == 0) throw new Runtime.Exception(ErrorStatus.InvalidExtents);
-                var oExt = new Extents3d();
+                var oExt = new Extents3d(lstPieces[0].A, lstPieces[0].A);
                 lstPieces.ForEach(oPiece => oPiece.AddTo(ref oExt));
                 return oExt;
             }

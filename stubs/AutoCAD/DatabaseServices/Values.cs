@@ -227,21 +227,18 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public partial struct Extents3d
     {
-        private bool _IsSet;
         public Extents3d(Point3d min, Point3d max)
         {
             MinPoint = min;
             MaxPoint = max;
-            _IsSet = true;
         }
         public Point3d MinPoint { get; private set; }
         public Point3d MaxPoint { get; private set; }
-        // a new (empty) extents takes the first point as it is
+        // a value type: a new extents (new Extents3d()) is the origin, and a point widens it
         public void AddPoint(Point3d point)
         {
-            MinPoint = _IsSet ? new Point3d(Math.Min(MinPoint.X, point.X), Math.Min(MinPoint.Y, point.Y), Math.Min(MinPoint.Z, point.Z)) : point;
-            MaxPoint = _IsSet ? new Point3d(Math.Max(MaxPoint.X, point.X), Math.Max(MaxPoint.Y, point.Y), Math.Max(MaxPoint.Z, point.Z)) : point;
-            _IsSet = true;
+            MinPoint = new Point3d(Math.Min(MinPoint.X, point.X), Math.Min(MinPoint.Y, point.Y), Math.Min(MinPoint.Z, point.Z));
+            MaxPoint = new Point3d(Math.Max(MaxPoint.X, point.X), Math.Max(MaxPoint.Y, point.Y), Math.Max(MaxPoint.Z, point.Z));
         }
         public void AddExtents(Extents3d extents)
         {

@@ -44,10 +44,22 @@ namespace Autodesk.AutoCAD.Geometry
 
     public class Point2dCollection : List<Point2d>
     {
+        public Point2dCollection()
+        {
+        }
+        public Point2dCollection(Point2d[] values) : base(values)
+        {
+        }
     }
 
     public class Point3dCollection : List<Point3d>
     {
+        public Point3dCollection()
+        {
+        }
+        public Point3dCollection(Point3d[] values) : base(values)
+        {
+        }
     }
 
     public class IntegerCollection : List<int>

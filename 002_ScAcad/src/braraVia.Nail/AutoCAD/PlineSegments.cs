@@ -20,6 +20,8 @@ namespace braraVia.AutoCAD
             var settings = braraVia.StadtCAD.CleanupSettings.FromDwg;
             var fTolDev = settings.TolaranceDeviation;
             var fTolChordSpline = settings.ToleranceChordToSpline;
+            if (fTolChordSpline <= 0.0)
+                fTolChordSpline = braraVia.StadtCAD.CleanupSettings.Standard.ToleranceChordToSpline;   //ohne Toleranz endet die Teilung nie
 
             double fTolChord;
             double fLenAll = oCurve.GetDistanceAtParameter(oCurve.EndParam);
@@ -296,7 +298,8 @@ namespace braraVia.AutoCAD
 
             _BornBy = PlineSegmentSourceType.FromEllipse;
             var lstPointsLocal = Divide(oEllipse,4);
-            lstPointsLocal.RemoveAt(lstPointsLocal.Count - 1);
+            if (lstPointsLocal[lstPointsLocal.Count - 1].DistanceTo(lstPointsLocal[0]) == 0.0)
+                lstPointsLocal.RemoveAt(lstPointsLocal.Count - 1);
             for (int i = 0; i < lstPointsLocal.Count - 1; i++)
             {
                 Add(new PlineSegment(lstPointsLocal[i], lstPointsLocal[i + 1], 
@@ -305,7 +308,7 @@ namespace braraVia.AutoCAD
             if (oEllipse.Closed)
             {
                 Add(new PlineSegment(lstPointsLocal[lstPointsLocal.Count - 1], lstPointsLocal[0],
-                        lstPointsLocal[lstPointsLocal.Count - 1].GetBulge(lstPointsLocal[0], oEllipse), lstPointsLocal.Count));
+                        lstPointsLocal[lstPointsLocal.Count - 1].GetBulge(lstPointsLocal[0], oEllipse), lstPointsLocal.Count - 1));
             }
         }
         private void Read(Spline oSpline)
@@ -319,9 +322,9 @@ namespace braraVia.AutoCAD
             {
                 Add(new PlineSegment(lstPointsLocal[i], lstPointsLocal[i + 1], 0.0, i));
             }
-            if (oSpline.Closed)
+            if (oSpline.Closed && lstPointsLocal[lstPointsLocal.Count - 1].DistanceTo(lstPointsLocal[0]) > 0.0)
             {
-                Add(new PlineSegment(lstPointsLocal[lstPointsLocal.Count - 1], lstPointsLocal[0], 0.0, lstPointsLocal.Count));
+                Add(new PlineSegment(lstPointsLocal[lstPointsLocal.Count - 1], lstPointsLocal[0], 0.0, lstPointsLocal.Count - 1));
             }
         }
         private void Read(Line oLine)
@@ -364,7 +367,7 @@ namespace braraVia.AutoCAD
                             else
                                 vt = oVert as Vertex2d;
                             var pt = new Point3d(vt.Position.X, vt.Position.Y, nElevationLocal);
-                            if ((vt.VertexType == Vertex2dType.SplineControlVertex)
+                            if ((vt.VertexType == Vertex2dType.CurveFitVertex)
                                 || (vt.VertexType == Vertex2dType.SimpleVertex))
                             {
                                 Add(new PlineSegment(pt, pt, vt.Bulge, nID));
@@ -385,8 +388,7 @@ namespace braraVia.AutoCAD
                                 vt = oVert as Vertex2d;
                             var pt = new Point3d(vt.Position.X, vt.Position.Y, nElevationLocal);
                             double nBulge = vt.Bulge;
-                            if ((vt.VertexType == Vertex2dType.SplineControlVertex)
-                                || (vt.VertexType == Vertex2dType.SplineFitVertex))
+                            if (vt.VertexType == Vertex2dType.SplineFitVertex)
                             {
                                 int nCount = Count;
                                 if (0 < nCount)
@@ -618,7 +620,7 @@ namespace braraVia.AutoCAD
                     return new Extents3d();
                 else
                 {
-                    var oExt = new Extents3d();
+                    var oExt = this[0].Extents;
                     for (int i = 0; i < Count; i++)
                     {
                         var oSeg = this[i];

@@ -17,7 +17,7 @@ namespace braraVia.AutoCAD
             double nStartAngle = ptCen.GetVectorTo(ptStart).AngleOnPlane(Angle.WCS);
             double nEndAngle = ptCen.GetVectorTo(ptEnd).AngleOnPlane(Angle.WCS);
             if (nStartAngle > nEndAngle) nStartAngle -= Math.PI * 2.0;
-            double nBulge = Math.Tan((nEndAngle - nStartAngle) / 4);
+            double nBulge = Math.Tan((isClockwise ? Math.PI * 2.0 - (nEndAngle - nStartAngle) : nEndAngle - nStartAngle) / 4);
             return nBulge * (isClockwise ? -1.0 : 1.0);
         }
         public static double GetBulge(this Point3d ptStart, Point3d ptEnd, Curve oCurve)

@@ -56,7 +56,7 @@ namespace braraVia.AutoCAD {
             bool    blnResult = false;
             if (lstPoints[0].Equals(lstPoints[lstPoints.Count - 1])) {
                 // prevent adding closed point
-            } else lstPoints.Add(lstPoints[0]);
+            } else lstPoints = new Point2dCollection(lstPoints.Cast<Point2d>().Concat(new[] { lstPoints[0] }).ToArray());
             if (lstPoints.Count > 2) {
                 ptPrev = lstPoints[lstPoints.Count - 1];
                 for (int nIndx = 0; nIndx < lstPoints.Count; nIndx++) {
@@ -79,7 +79,7 @@ namespace braraVia.AutoCAD {
         }
         public static bool Contains(Point2dCollection lstOuter, Point2dCollection lstInner) {
             bool blnResult = true;
-            if (lstOuter[0].Equals(lstOuter[lstOuter.Count - 1])) { } else lstOuter.Add(lstOuter[0]);
+            if (lstOuter[0].Equals(lstOuter[lstOuter.Count - 1])) { } else lstOuter = new Point2dCollection(lstOuter.Cast<Point2d>().Concat(new[] { lstOuter[0] }).ToArray());
             for (int nIndx = 0; nIndx < lstInner.Count; nIndx++) {
                 if (!Contains(lstOuter, lstInner[nIndx])) {
                     blnResult = false;
@@ -96,7 +96,7 @@ namespace braraVia.AutoCAD {
             bool    blnResult = false;
             if (lstPoints[0].Equals(lstPoints[lstPoints.Count - 1])) {
                 // prevent adding closed point
-            } else lstPoints.Add(lstPoints[0]);
+            } else lstPoints = new Point3dCollection(lstPoints.Cast<Point3d>().Concat(new[] { lstPoints[0] }).ToArray());
             if (lstPoints.Contains(ptPoint)) {  // point is within the boundary data
                 blnResult = true;
             } else {
@@ -123,7 +123,7 @@ namespace braraVia.AutoCAD {
         }
         public static bool Contains(Point3dCollection lstOuter, Point3dCollection lstInner) {
             bool blnResult = true;
-            if (lstOuter[0].Equals(lstOuter[lstOuter.Count - 1])) { } else lstOuter.Add(lstOuter[0]);
+            if (lstOuter[0].Equals(lstOuter[lstOuter.Count - 1])) { } else lstOuter = new Point3dCollection(lstOuter.Cast<Point3d>().Concat(new[] { lstOuter[0] }).ToArray());
             for (int nIndx = 0; nIndx < lstInner.Count; nIndx++) {
                 if (!Contains(lstOuter, lstInner[nIndx])) {
                     blnResult = false;
@@ -148,7 +148,7 @@ namespace braraVia.AutoCAD {
                 blnResult = true;
             } else {
                 if (lstPoints.Count > 2) {
-                    if (lstPoints[0].Equals(lstPoints[lstPoints.Count - 1])) { } else lstPoints.Add(lstPoints[0]);
+                    if (lstPoints[0].Equals(lstPoints[lstPoints.Count - 1])) { } else lstPoints = new Point2dCollection(lstPoints.Cast<Point2d>().Concat(new[] { lstPoints[0] }).ToArray());
                     bool blnDispose = (oLine == null);
                     if (blnDispose) oLine = new LineSegment2d(ptPoint, new Point2d(Points.Extents(lstPoints).MinPoint.X - 1, ptPoint.Y));
                     LineSegment2d oCurSegment  = new LineSegment2d();
@@ -181,6 +181,7 @@ namespace braraVia.AutoCAD {
                         break;
                     }
                 }
+                oCurSegment.Dispose();
             }
             return blnResult;
         }
@@ -196,7 +197,7 @@ namespace braraVia.AutoCAD {
                 blnResult = true;
             } else {
                 if (lstPoints.Count > 2) {
-                    if (lstPoints[0].Equals(lstPoints[lstPoints.Count - 1])) { } else lstPoints.Add(lstPoints[0]);
+                    if (lstPoints[0].Equals(lstPoints[lstPoints.Count - 1])) { } else lstPoints = new Point3dCollection(lstPoints.Cast<Point3d>().Concat(new[] { lstPoints[0] }).ToArray());
                     bool blnDispose = (oLine == null);
                     if (blnDispose) oLine = new LineSegment3d(ptPoint, new Point3d(Points.Extents(lstPoints).MinPoint.X - 1, ptPoint.Y, ptPoint.Z));
                     LineSegment3d  oCurSegment = new LineSegment3d();
@@ -229,6 +230,7 @@ namespace braraVia.AutoCAD {
                         break;
                     }
                 }
+                oCurSegment.Dispose();
             }
             return blnResult;
         }

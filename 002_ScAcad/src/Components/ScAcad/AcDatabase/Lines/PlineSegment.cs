@@ -55,6 +55,7 @@ namespace braraVia.AutoCAD
             if (_2dPol != null && (_2dPol.PolyType == Poly2dType.SimplePoly || _2dPol.PolyType == Poly2dType.FitCurvePoly))
             {
                 Int32 _Index = 0;
+                Point3d _First = new Point3d();
                 foreach (Object _Vertex in _2dPol)
                 {
                     Vertex2d _Vert;
@@ -64,10 +65,14 @@ namespace braraVia.AutoCAD
                         _Vert = (Vertex2d)_Vertex;
                     if (_Vert.VertexType == Vertex2dType.SimpleVertex || _Vert.VertexType == Vertex2dType.CurveFitVertex)
                     {
+                        if (_Index == 0)
+                            _First = _Vert.Position;
                         if (_Index == nIndex)
                         {
                             _Start = _Vert.Position;
                             _Bulge = _Vert.Bulge;
+                            // without a later vertex: a closed polyline ends at its first vertex, an open one where it starts
+                            _End = _2dPol.Closed ? _First : _Start;
                         }
                         else
                             if (_Index > nIndex)
@@ -402,7 +407,7 @@ namespace braraVia.AutoCAD
             _End = _End.Add(new Vector3d(0, 0, nNewHeight - _End.Z));
             UpdateCurves();
         }
-        public override int GetHashCode() { return base.GetHashCode(); }
+        public override int GetHashCode() { return _Start.GetHashCode() ^ _End.GetHashCode() ^ _Bulge.GetHashCode(); }
         /// <summary>Gets line segments that approximate this arc for a given step angle in radians.</summary>
         public List<PlineSegment> GetSegments(Double nAngDif)
         {
