@@ -298,7 +298,7 @@ namespace braraVia.AutoCAD
 
             _BornBy = PlineSegmentSourceType.FromEllipse;
             var lstPointsLocal = Divide(oEllipse,4);
-            if (lstPointsLocal[lstPointsLocal.Count - 1].DistanceTo(lstPointsLocal[0]) == 0.0)
+            if (lstPointsLocal[lstPointsLocal.Count - 1].IsEqualTo(lstPointsLocal[0]))
                 lstPointsLocal.RemoveAt(lstPointsLocal.Count - 1);
             for (int i = 0; i < lstPointsLocal.Count - 1; i++)
             {
@@ -322,7 +322,7 @@ namespace braraVia.AutoCAD
             {
                 Add(new PlineSegment(lstPointsLocal[i], lstPointsLocal[i + 1], 0.0, i));
             }
-            if (oSpline.Closed && lstPointsLocal[lstPointsLocal.Count - 1].DistanceTo(lstPointsLocal[0]) > 0.0)
+            if (oSpline.Closed && !lstPointsLocal[lstPointsLocal.Count - 1].IsEqualTo(lstPointsLocal[0]))
             {
                 Add(new PlineSegment(lstPointsLocal[lstPointsLocal.Count - 1], lstPointsLocal[0], 0.0, lstPointsLocal.Count - 1));
             }
