@@ -56,12 +56,11 @@ namespace braraVia.StadtCAD
 					try
 					{
 						DbObj = DBServer.OpenDbEx(Table);
-						object oResult = null;
-						oResult = DBServer.Do(DbObj, "CreateOrder", "PROJEKTE", Index, "UPPER(P_NAME)");
-						oResult = DBServer.Do(DbObj, "CreateOrder", "PROJ_NR", Index, "STR(P_NR,8,0)");
-						oResult = DBServer.Do(DbObj, "CreateOrder", "PARENT_ID", Index, "UPPER(PARENT)");
-						oResult = DBServer.Do(DbObj, "CreateOrder", "Z_PFAD", Index, "UPPER(Z_PFAD)");
-						oResult = DBServer.Do(DbObj, "ClearIndex");
+						DBServer.Do(DbObj, "CreateOrder", "PROJEKTE", Index, "UPPER(P_NAME)");
+						DBServer.Do(DbObj, "CreateOrder", "PROJ_NR", Index, "STR(P_NR,8,0)");
+						DBServer.Do(DbObj, "CreateOrder", "PARENT_ID", Index, "UPPER(PARENT)");
+						DBServer.Do(DbObj, "CreateOrder", "Z_PFAD", Index, "UPPER(Z_PFAD)");
+						DBServer.Do(DbObj, "ClearIndex");
 					}
 					catch (Exception exp)
 					{
@@ -127,7 +126,7 @@ namespace braraVia.StadtCAD
 				return DBServer.IsTrue(DBServer.Seek(DbObj, strName));
 			else
 			{
-				Object oResult = DBServer.GoTop(DbObj);
+				DBServer.GoTop(DbObj);
 				return DBServer.IsTrue(DBServer.Do(DbObj, "Locate", "UPPER(P_NAME)=" + ToLiteral(strName)));
 			}
 		}
@@ -139,7 +138,7 @@ namespace braraVia.StadtCAD
 				return DBServer.IsTrue(DBServer.Seek(DbObj, strPath + " ")) || DBServer.IsTrue(DBServer.Seek(DbObj, strPath + "\\ "));
 			else
 			{
-				Object oResult = DBServer.GoTop(DbObj); ;
+				DBServer.GoTop(DbObj);
 				return DBServer.IsTrue(DBServer.Do(DbObj, "Locate", "UPPER(Z_PFAD)=" + ToLiteral(strPath + " "))) ||
 						DBServer.IsTrue(DBServer.Do(DbObj, "Locate", "UPPER(Z_PFAD)=" + ToLiteral(strPath + "\\ ")));
 			}
