@@ -175,7 +175,7 @@ namespace braraVia.AutoCAD
                 if (oBlockTable.Has(strBlockName))
                     {
                     _StaticTransaction = oTransAct;
-                    ObjectId oBlockRefName = oBlockTable[strBlockName];
+                    ObjectId nBlockDef = oBlockTable[strBlockName];
                     if ((arrFilter == null) || (arrFilter.Length == 0))
                         arrFilter = new TypedValue[] { new TypedValue((int)DxfCode.Start, "INSERT") };
 
@@ -191,7 +191,7 @@ namespace braraVia.AutoCAD
                                 {
                                 SelectionSet oSS = oRes.Value;
                                 for (int intRef = 0; intRef < intRefs; intRef++)
-                                    if (GetEffectiveBlockTableRecord(oSS[intRef].ObjectId) == oBlockRefName)
+                                    if (GetEffectiveBlockTableRecord(oSS[intRef].ObjectId) == nBlockDef)
                                         oRet.Add(oSS[intRef].ObjectId);
                                 }
                             }
@@ -210,7 +210,7 @@ namespace braraVia.AutoCAD
                             if (strPrompt == null) oPromOpt.MessageForAdding = "\n" + "Blockreferenzen mit dem Namen \"" + strBlockName + "\" auswählen: ";
                             else oPromOpt.MessageForAdding = strPrompt;
                             oPromOpt.MessageForRemoval = "\n" + "Blockreferenzen mit dem Namen \"" + strBlockName + "\" entfernen: ";
-                            _BlockId = oBlockRefName;
+                            _BlockId = nBlockDef;
                             _Editor = oEd;
                             oEd.SelectionAdded += SelectionAdded;
                             oRes = oEd.GetSelection(oPromOpt, oTemplate);
@@ -420,7 +420,7 @@ namespace braraVia.AutoCAD
             get
                 {
                 if (Count > 0 && this.Any(oItem => oItem.ObjectId == nObj))
-                    return this.Cast<PlineGeometryData>().Where(oItem => oItem.ObjectId == nObj).FirstOrDefault();
+                    return this.Where(oItem => oItem.ObjectId == nObj).FirstOrDefault();
                 else
                     return PlineGeometryData.Null;
                 }
@@ -892,7 +892,7 @@ namespace braraVia.AutoCAD
         public static bool AcadUsesIsometric
             {
             get 
-                { return (short)SysVar.Get("MEASUREMENT") == (short)1; }// <-- So einfach geht das ganze - von ganz alt...
+                { return (short)SysVar.Get("MEASUREMENT") == 1; }// <-- So einfach geht das ganze - von ganz alt...
             }
 
         #endregion

@@ -37,17 +37,17 @@ namespace braraVia.AutoCAD
                 ObjectId oLayerId = oEnt.LayerId;
                 bool isOK = false;
                 bool isUnLockedLayer = UnLock(oLayerId, _tr);
-                bool isWriteEnabled = !oEnt.IsWriteEnabled;
+                bool isReadOnly = !oEnt.IsWriteEnabled;
                 try
                 {
-                    if (isWriteEnabled) oEnt.UpgradeOpen();
+                    if (isReadOnly) oEnt.UpgradeOpen();
                     oEnt.Layer = strLayer;
                     isOK = true;
                 }
                 catch (System.Exception x) { string msg = x.Message; }
                 finally
                 {
-                    if (isWriteEnabled && oEnt.IsWriteEnabled) oEnt.DowngradeOpen();
+                    if (isReadOnly && oEnt.IsWriteEnabled) oEnt.DowngradeOpen();
                     if (isUnLockedLayer) { LayerTableRecord rec = _tr.GetObject(oLayerId, OpenMode.ForWrite) as LayerTableRecord; rec.IsLocked = true; rec.Dispose(); }
                 }
                 return isOK;

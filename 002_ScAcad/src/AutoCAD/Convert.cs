@@ -80,8 +80,8 @@ namespace braraVia.AutoCAD
         /// <returns></returns>
         public static bool ContainsType(Autodesk.AutoCAD.DatabaseServices.TypedValue[] arrValues, Autodesk.AutoCAD.Runtime.LispDataType nType)
         {
-            TypedValue arrTypedValues = arrValues.Where(oItem => oItem.TypeCode == (short)nType).FirstOrDefault();
-            return (arrTypedValues.TypeCode != 0);
+            TypedValue oTypedValue = arrValues.Where(oItem => oItem.TypeCode == (short)nType).FirstOrDefault();
+            return (oTypedValue.TypeCode != 0);
         }
         public static bool ContainsType(Autodesk.AutoCAD.DatabaseServices.ResultBuffer rb, Autodesk.AutoCAD.Runtime.LispDataType nType)
         {
@@ -107,19 +107,16 @@ namespace braraVia.AutoCAD
         /// <param name="rb"></param>
         /// <param name="nPos"></param>
         /// <returns></returns>
-        public static object Nth(ResultBuffer rb, int nPos = (int)0, LispDataType uType = LispDataType.Text)
+        public static object Nth(ResultBuffer rb, int nPos = 0, LispDataType uType = LispDataType.Text)
         {
             return rb == null ? null : Nth(rb.AsArray(), nPos, uType);
         }
 
-        public static object Nth(Autodesk.AutoCAD.DatabaseServices.TypedValue[] arrArgs, int nPos = (int)0, LispDataType uType = LispDataType.Text)
+        public static object Nth(Autodesk.AutoCAD.DatabaseServices.TypedValue[] arrArgs, int nPos = 0, LispDataType uType = LispDataType.Text)
         {
             if (arrArgs != null && nPos < arrArgs.Length)
                 if (arrArgs.GetLength(0) > 0 && arrArgs.GetLength(0) > nPos && arrArgs[nPos].TypeCode == (short)uType)
-                {
-                    TypedValue val = arrArgs[nPos];
-                    return (val.Value);
-                }
+                    return arrArgs[nPos].Value;
                 else
                     return null;
             else
@@ -134,7 +131,7 @@ namespace braraVia.AutoCAD
         /// <param name="arrArgs"></param>
         /// <param name="nStart"></param>
         /// <returns></returns>
-        public static int StartOfList(Autodesk.AutoCAD.DatabaseServices.TypedValue[] arrArgs, int nStart = (int)0)
+        public static int StartOfList(Autodesk.AutoCAD.DatabaseServices.TypedValue[] arrArgs, int nStart = 0)
         {
             return (System.Array.IndexOf(arrArgs, new TypedValue((int)LispDataType.ListBegin, -1), nStart));
         }
@@ -147,12 +144,12 @@ namespace braraVia.AutoCAD
         /// <param name="rb"></param>
         /// <param name="nStart"></param>
         /// <returns></returns>
-        public static string[] GetArrayOfStrings(ResultBuffer rb, int nStart = (int)0)
+        public static string[] GetArrayOfStrings(ResultBuffer rb, int nStart = 0)
         {
             return rb == null ? null : GetArrayOfStrings(rb.AsArray(), nStart);
         }
 
-        public static string[] GetArrayOfStrings(Autodesk.AutoCAD.DatabaseServices.TypedValue[] arrArgs, int nStart = (int)0)
+        public static string[] GetArrayOfStrings(Autodesk.AutoCAD.DatabaseServices.TypedValue[] arrArgs, int nStart = 0)
         {
             string[] ret;
             List<string> lstRet = new List<string>();
@@ -191,11 +188,11 @@ namespace braraVia.AutoCAD
         /// <param name="rb"></param>
         /// <param name="nStart"></param>
         /// <returns></returns>
-        public static double[] GetArrayOfDoubles(ResultBuffer rb, int nStart = (int)0)
+        public static double[] GetArrayOfDoubles(ResultBuffer rb, int nStart = 0)
         {
             return rb == null ? null : GetArrayOfDoubles(rb.AsArray(), nStart);
         }
-        public static double[] GetArrayOfDoubles(Autodesk.AutoCAD.DatabaseServices.TypedValue[] arrArgs, int nStart = (int)0)
+        public static double[] GetArrayOfDoubles(Autodesk.AutoCAD.DatabaseServices.TypedValue[] arrArgs, int nStart = 0)
         {
             double[] ret;
             List<double> lstRet = new List<double>();
@@ -234,11 +231,11 @@ namespace braraVia.AutoCAD
         /// <param name="rb"></param>
         /// <param name="nStart"></param>
         /// <returns></returns>
-        public static ObjectId[] GetArrayOfObjectIds(ResultBuffer rb, int nStart = (int)0)
+        public static ObjectId[] GetArrayOfObjectIds(ResultBuffer rb, int nStart = 0)
         {
             return rb == null ? null : GetArrayOfObjectIds(rb.AsArray(), nStart);
         }
-        public static ObjectId[] GetArrayOfObjectIds(Autodesk.AutoCAD.DatabaseServices.TypedValue[] arrArgs, int nStart = (int)0)
+        public static ObjectId[] GetArrayOfObjectIds(Autodesk.AutoCAD.DatabaseServices.TypedValue[] arrArgs, int nStart = 0)
         {
             ObjectId[] ret;
             List<ObjectId> lstRet = new List<ObjectId>();
@@ -284,12 +281,12 @@ namespace braraVia.AutoCAD
         /// <param name="rb"></param>
         /// <param name="nStart"></param>
         /// <returns></returns>
-        public static Point3d[] GetArrayOfPoints(ResultBuffer rb, int nStart = (int)0)
+        public static Point3d[] GetArrayOfPoints(ResultBuffer rb, int nStart = 0)
         {
             return rb == null ? null : GetArrayOfPoints(rb.AsArray(), nStart);
         }
 
-        public static Point3d[] GetArrayOfPoints(Autodesk.AutoCAD.DatabaseServices.TypedValue[] arrArgs, int nStart = (int)0)
+        public static Point3d[] GetArrayOfPoints(Autodesk.AutoCAD.DatabaseServices.TypedValue[] arrArgs, int nStart = 0)
         {
             Point3d[] ret;
             List<Point3d> lstRet = new List<Point3d>();
@@ -326,12 +323,12 @@ namespace braraVia.AutoCAD
         /// <param name="rb"></param>
         /// <param name="nPos"></param>
         /// <returns></returns>
-        public static Hashtable GetAssociatedList(ResultBuffer rb, int nPos = (int)0)
+        public static Hashtable GetAssociatedList(ResultBuffer rb, int nPos = 0)
         {
             return rb == null ? null : GetAssociatedList(rb.AsArray(), nPos);
         }
 
-        public static Hashtable GetAssociatedList(Autodesk.AutoCAD.DatabaseServices.TypedValue[] arrArgs, int nPos = (int)0)
+        public static Hashtable GetAssociatedList(Autodesk.AutoCAD.DatabaseServices.TypedValue[] arrArgs, int nPos = 0)
         {
             Hashtable tRet = new Hashtable();
             int nList = 0;
@@ -403,7 +400,7 @@ namespace braraVia.AutoCAD
                         )
                     {
                         if (nTypeCode == (short)LispDataType.Int16)
-                            oPropValue = (int)(System.Convert.ToInt32(arrArgs[i].Value));
+                            oPropValue = System.Convert.ToInt32(arrArgs[i].Value);
                         else //Allow structures as Hashtables....
                             oPropValue = arrArgs[i].Value;
                     }
@@ -441,12 +438,12 @@ namespace braraVia.AutoCAD
         /// <param name="rb"></param>
         /// <param name="nPos"></param>
         /// <returns></returns>
-        public static List<Hashtable> GetAssociatedLists(ResultBuffer rb, int nPos = (int)0)
+        public static List<Hashtable> GetAssociatedLists(ResultBuffer rb, int nPos = 0)
         {
             return rb == null ? null : GetAssociatedLists(rb.AsArray(), nPos);
         }
 
-        public static List<Hashtable> GetAssociatedLists(Autodesk.AutoCAD.DatabaseServices.TypedValue[] arrRecords, int nPos = (int)0)
+        public static List<Hashtable> GetAssociatedLists(Autodesk.AutoCAD.DatabaseServices.TypedValue[] arrRecords, int nPos = 0)
         {
             List<Hashtable> lstRecords = new List<Hashtable>();
             Hashtable tRecord = null;
@@ -785,7 +782,7 @@ namespace braraVia.AutoCAD
                         )
                     {
                         if (nTypeCode == (short)LispDataType.Int16)
-                            oCurrentPropValue = (int)System.Convert.ToInt32(arrArgs[i].Value);
+                            oCurrentPropValue = System.Convert.ToInt32(arrArgs[i].Value);
                         else
                             oCurrentPropValue = arrArgs[i].Value;
                     }

@@ -56,7 +56,7 @@ namespace braraVia.AutoCAD
         {
             if (rb != null)
             {
-                TypedValue oFirst = rb.AsArray().Cast<TypedValue>().Where(oVal => oVal.TypeCode == 1000).FirstOrDefault();
+                TypedValue oFirst = rb.AsArray().Where(oVal => oVal.TypeCode == 1000).FirstOrDefault();
                 if (oFirst.TypeCode == 1000) return oFirst.Value.ToString();
                 else return null;
             }

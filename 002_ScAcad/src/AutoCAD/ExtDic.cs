@@ -133,7 +133,7 @@ namespace braraVia.AutoCAD
                     oDic.UpgradeOpen();
                 try
                 {
-                    ObjectId idNewRec = oDic.SetAt(strKey, oNewDic);
+                    oDic.SetAt(strKey, oNewDic);
                     _tr.AddNewlyCreatedDBObject(oNewDic, true);
                 }
                 catch (System.Exception E)
@@ -213,7 +213,7 @@ namespace braraVia.AutoCAD
                     oDic.UpgradeOpen();
                 try
                 {
-                    ObjectId idNewRec = oDic.SetAt(strKey, oNewRec);
+                    oDic.SetAt(strKey, oNewRec);
                     _tr.AddNewlyCreatedDBObject(oNewRec, true);
                 }
                 catch (System.Exception E)

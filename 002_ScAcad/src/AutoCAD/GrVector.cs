@@ -54,12 +54,12 @@ namespace braraVia.AutoCAD
         public Autodesk.AutoCAD.Geometry.Point3d Start
         {
             get { return (_Start); }
-            set { _Start = (Autodesk.AutoCAD.Geometry.Point3d)value; }
+            set { _Start = value; }
         }
         public Autodesk.AutoCAD.Geometry.Point3d End
         {
             get { return (_End); }
-            set { _End = (Autodesk.AutoCAD.Geometry.Point3d)value; }
+            set { _End = value; }
         }
 
         /* Default constructor */
@@ -77,8 +77,8 @@ namespace braraVia.AutoCAD
         {
             this.Color = nColor;
             _Highlight = doHighlight;
-            _Start = (Autodesk.AutoCAD.Geometry.Point3d)pStart;
-            _End = (Autodesk.AutoCAD.Geometry.Point3d)pEnd;
+            _Start = pStart;
+            _End = pEnd;
 
         }
         public void Draw()
@@ -98,7 +98,7 @@ namespace braraVia.AutoCAD
         public void Draw(int nColor, bool doHighlight = true)
         {
             Color = nColor;
-            _Highlight = (Boolean)doHighlight;
+            _Highlight = doHighlight;
             acedGrDraw(_Start.ToArray(), _End.ToArray(), _Color, _Highlight ? 1 : 0);
         }
     }

@@ -58,7 +58,7 @@ namespace braraVia.AutoCAD
                 ResultBuffer orRb = new ResultBuffer();
                 foreach (GrVector oVector in this)
                 {
-                    orRb.Add(new TypedValue(5003, oVector.Highlight ? oVector.Color * -1 : oVector.Color));
+                    orRb.Add(new TypedValue((int)LispDataType.Int16, oVector.Highlight ? oVector.Color * -1 : oVector.Color));
                     orRb.Add(Convert.GetTypedValue(oVector.Start));
                     orRb.Add(Convert.GetTypedValue(oVector.End));
                 }

@@ -49,7 +49,6 @@ namespace braraVia.AutoCAD {
 					if (oXObj.GetRXClass().DxfName == "VLO-VL") {
 						strValue = Objects.EntGet(oXObj).AsArray()
 							.ToList<Autodesk.AutoCAD.DatabaseServices.TypedValue>()
-							.Cast<Autodesk.AutoCAD.DatabaseServices.TypedValue>()
 							.Where<Autodesk.AutoCAD.DatabaseServices.TypedValue>((oVal) => oVal.TypeCode == (short)DxfCode.XTextString)
 							.Select<Autodesk.AutoCAD.DatabaseServices.TypedValue, string>((oVal) => oVal.Value.ToString())
 							.FirstOrDefault<string>();

@@ -46,21 +46,21 @@ namespace braraVia.AutoCAD
 
     private static void Init()
     {
-      if (braraVia.AutoCAD.Lisp._VLisp != null)
+      if (_VLisp != null)
         return;
       Type typeFromProgId = Type.GetTypeFromProgID("VL.Application.16");
       try
       {
-        braraVia.AutoCAD.Lisp._VLisp = Marshal.GetActiveObject("VL.Application.16");
+        _VLisp = Marshal.GetActiveObject("VL.Application.16");
       }
       catch
       {
       }
-      if (braraVia.AutoCAD.Lisp._VLisp != null)
+      if (_VLisp != null)
         return;
       try
       {
-        braraVia.AutoCAD.Lisp._VLisp = Activator.CreateInstance(typeFromProgId, false);
+        _VLisp = Activator.CreateInstance(typeFromProgId, false);
       }
       catch
       {
@@ -69,8 +69,8 @@ namespace braraVia.AutoCAD
 
     private static void Close()
     {
-      braraVia.AutoCAD.Lisp.Close(braraVia.AutoCAD.Lisp._VLisp);
-      braraVia.AutoCAD.Lisp._VLisp = null;
+      Close(_VLisp);
+      _VLisp = null;
     }
 
     private static void Close(object oComObj)
@@ -78,118 +78,118 @@ namespace braraVia.AutoCAD
       if (oComObj == null || !Marshal.IsComObject(oComObj))
         return;
       Marshal.ReleaseComObject(oComObj);
-      oComObj = (object) null;
+      oComObj = null;
     }
 
     private static object Invoke(object oComObj, string strMember, BindingFlags nFlags, params object[] arrArgs)
     {
-      object obj = (object) null;
-      string str;
+      object oResult = null;
+      string strError;
       try
       {
-        obj = oComObj.GetType().InvokeMember(strMember, nFlags, (Binder) null, oComObj, arrArgs);
+        oResult = oComObj.GetType().InvokeMember(strMember, nFlags, null, oComObj, arrArgs);
       }
       catch (TargetInvocationException ex)
       {
-        str = ex.Message;
+        strError = ex.Message;
       }
       catch (System.Exception ex)
       {
-        str = ex.Message;
+        strError = ex.Message;
       }
-      return obj;
+      return oResult;
     }
 
     private static object Do(object oComObj, string strMember, params object[] arrArgs)
     {
-      return braraVia.AutoCAD.Lisp.Invoke(oComObj, strMember, BindingFlags.InvokeMethod, arrArgs);
+      return Invoke(oComObj, strMember, BindingFlags.InvokeMethod, arrArgs);
     }
 
     private static object Get(object oComObj, string strMember, params object[] arrArgs)
     {
-      return braraVia.AutoCAD.Lisp.Invoke(oComObj, strMember, BindingFlags.GetProperty, arrArgs);
+      return Invoke(oComObj, strMember, BindingFlags.GetProperty, arrArgs);
     }
 
     private static object Set(object oComObj, string strMember, params object[] arrArgs)
     {
-      return braraVia.AutoCAD.Lisp.Invoke(oComObj, strMember, BindingFlags.SetProperty, arrArgs);
+      return Invoke(oComObj, strMember, BindingFlags.SetProperty, arrArgs);
     }
 
     private static object Item(object oComObj, string strName)
     {
-      return braraVia.AutoCAD.Lisp.Get(oComObj, "Item", (object) strName);
+      return Get(oComObj, "Item", strName);
     }
 
     private static object Call(object oComObj, object uValue)
     {
-      return braraVia.AutoCAD.Lisp.Do(oComObj, "Funcall", uValue);
+      return Do(oComObj, "Funcall", uValue);
     }
 
     public static void VLispClose()
     {
-      braraVia.AutoCAD.Lisp.Close();
+      Close();
     }
 
     public static object VLispExecute(string strExpression)
     {
-      object varResult = (object) null;
-      braraVia.AutoCAD.Lisp.Init();
-      if (braraVia.AutoCAD.Lisp._VLisp != null)
+      object varResult = null;
+      Init();
+      if (_VLisp != null)
       {
-        object obj1 = braraVia.AutoCAD.Lisp.Get(braraVia.AutoCAD.Lisp._VLisp, "ActiveDocument");
-        object obj2 = braraVia.AutoCAD.Lisp.Get(obj1, "Functions");
-        object obj3 = braraVia.AutoCAD.Lisp.Item(obj2, "read");
-        object obj4 = braraVia.AutoCAD.Lisp.Item(obj2, "eval");
-        object obj5 = braraVia.AutoCAD.Lisp.Call(obj3, (object) "(defun read-eval (arg)(eval (read arg)))");
-        object obj6 = braraVia.AutoCAD.Lisp.Call(obj4, obj5);
-        object obj7 = braraVia.AutoCAD.Lisp.Item(obj2, "read-eval");
-        varResult = braraVia.AutoCAD.Lisp.Call(obj7, (object) strExpression);
-        braraVia.AutoCAD.Lisp.Close(obj6);
-        braraVia.AutoCAD.Lisp.Close(obj5);
-        braraVia.AutoCAD.Lisp.Close(obj7);
-        braraVia.AutoCAD.Lisp.Close(obj4);
-        braraVia.AutoCAD.Lisp.Close(obj3);
-        braraVia.AutoCAD.Lisp.Close(obj2);
-        braraVia.AutoCAD.Lisp.Close(obj1);
+        object oDocument = Get(_VLisp, "ActiveDocument");
+        object oFunctions = Get(oDocument, "Functions");
+        object oRead = Item(oFunctions, "read");
+        object oEval = Item(oFunctions, "eval");
+        object oDefun = Call(oRead, "(defun read-eval (arg)(eval (read arg)))");
+        object oDefined = Call(oEval, oDefun);
+        object oReadEval = Item(oFunctions, "read-eval");
+        varResult = Call(oReadEval, strExpression);
+        Close(oDefined);
+        Close(oDefun);
+        Close(oReadEval);
+        Close(oEval);
+        Close(oRead);
+        Close(oFunctions);
+        Close(oDocument);
       }
       return varResult;
     }
 
     public static bool IsSym(string strName)
     {
-      using (ResultBuffer resultBuffer = braraVia.AutoCAD.Lisp.GetSym(strName))
-        return resultBuffer != (ResultBuffer) null;
+      using (ResultBuffer resultBuffer = GetSym(strName))
+        return resultBuffer != null;
     }
 
     public static ResultBuffer GetSym(string strName)
     {
       IntPtr result;
-      return braraVia.AutoCAD.Lisp.acedGetSym(strName, out result) != 5100 || !(result != IntPtr.Zero) ? (ResultBuffer) null : (ResultBuffer) DisposableWrapper.Create(typeof (ResultBuffer), result, true);
+      return acedGetSym(strName, out result) != 5100 || !(result != IntPtr.Zero) ? null : (ResultBuffer) DisposableWrapper.Create(typeof (ResultBuffer), result, true);
     }
 
     public static int SetSym(string strName, ResultBuffer rb)
     {
-      return braraVia.AutoCAD.Lisp.acedPutSym(strName, rb.UnmanagedObject);
+      return acedPutSym(strName, rb.UnmanagedObject);
     }
 
     public static int PostCmd(string strCmd)
     {
-      return OS.Is64Bit ? braraVia.AutoCAD.Lisp.acedPostCommandx64(strCmd) : braraVia.AutoCAD.Lisp.acedPostCommandx86(strCmd);
+      return OS.Is64Bit ? acedPostCommandx64(strCmd) : acedPostCommandx86(strCmd);
     }
 
     public static int SendExpr(string strExpr)
     {
-      return braraVia.AutoCAD.Lisp.ads_queueexpr(strExpr);
+      return ads_queueexpr(strExpr);
     }
 
     public static void StartCmd(string strCmd, bool doInitDlg = false)
     {
       ResultBuffer resultBuffer = new ResultBuffer();
-      resultBuffer.Add(new TypedValue(5005, (object) strCmd));
+      resultBuffer.Add(new TypedValue((int)LispDataType.Text, strCmd));
       IntPtr unmanagedObject = resultBuffer.UnmanagedObject;
       if (doInitDlg)
-        braraVia.AutoCAD.Lisp.acedInitDialog(true);
-      braraVia.AutoCAD.Lisp.acedCmd(unmanagedObject);
+        acedInitDialog(true);
+      acedCmd(unmanagedObject);
       resultBuffer.Dispose();
     }
 

@@ -12,7 +12,7 @@ namespace braraVia.AutoCAD
     {
       get
       {
-        if (this._Doubled != (Point3dCollection) null)
+        if (this._Doubled != null)
           return this._Doubled.Count;
         return 0;
       }
@@ -22,7 +22,7 @@ namespace braraVia.AutoCAD
     {
       get
       {
-        if (this._Intersect != (Point3dCollection) null)
+        if (this._Intersect != null)
           return this._Intersect.Count;
         return 0;
       }
@@ -40,7 +40,7 @@ namespace braraVia.AutoCAD
     {
       get
       {
-        if (this._Doubled != (Point3dCollection) null && this._Doubled.Count > 0)
+        if (this._Doubled != null && this._Doubled.Count > 0)
         {
           Point3dCollection point3dCollection = new Point3dCollection();
           foreach (Point3d point3d in this._Doubled)

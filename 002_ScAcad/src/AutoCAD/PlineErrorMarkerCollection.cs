@@ -183,12 +183,12 @@ namespace braraVia.AutoCAD {
 		}
 
 		static IEnumerable<PlineErrorMarker> Get(Autodesk.AutoCAD.ApplicationServices.Document oDoc) {
-			return _Polylines.Cast<PlineErrorMarker>().Where<PlineErrorMarker>((oItem) => oItem.Document == oDoc);
+			return _Polylines.Where<PlineErrorMarker>((oItem) => oItem.Document == oDoc);
 		}
 
 		static PlineErrorMarker Get(Curve oPoly) {
 			ObjectId nPoly = oPoly.ObjectId;
-			return (_Polylines.Count == 0) ? null : _Polylines.Cast<PlineErrorMarker>().Where<PlineErrorMarker>((oItem) => oItem.Polyline == nPoly).FirstOrDefault<PlineErrorMarker>();
+			return (_Polylines.Count == 0) ? null : _Polylines.Where<PlineErrorMarker>((oItem) => oItem.Polyline == nPoly).FirstOrDefault<PlineErrorMarker>();
 		}
 
 		public static bool Has(Autodesk.AutoCAD.ApplicationServices.Document oDoc) {

@@ -37,31 +37,20 @@ namespace braraVia.AutoCAD
             if (Area < oOther.Area) return false;
             if (Area == oOther.Area && Length == oOther.Length)
             {
-                Point3d pt;
                 if (this.Points.Count < oOther.Points.Count)
                 {
-                    foreach (Point3d ptTemp in this.Points)
-                    {
-                        pt = ptTemp;
+                    foreach (Point3d pt in this.Points)
                         if (!oOther.Points.Contains(pt)) return false;
-                    }
                 }
                 else
                 {
-                    foreach (Point3d ptTemp in oOther.Points)
-                    {
-                        pt = ptTemp;
+                    foreach (Point3d pt in oOther.Points)
                         if (!this.Points.Contains(pt)) return false;
-                    }
                 }
                 return true;
             }
-            Point3d ptPoint;
-            foreach (Point3d ptTemp in oOther.Points)
-            {
-                ptPoint = ptTemp;
+            foreach (Point3d ptPoint in oOther.Points)
                 if (!Segments.Contains(ptPoint)) return false;
-            }
             return true;
         }
         public bool SameSizeAs(PlineGeometryData oOther)
@@ -72,12 +61,8 @@ namespace braraVia.AutoCAD
         public bool SameGeometryAs(PlineGeometryData oOther)
         {
             if (!SameSizeAs(oOther) || this.Points.Count != oOther.Points.Count) return false;
-            Point3d pt;
-            foreach (Point3d ptTemp in oOther.Points)
-            {
-                pt = ptTemp;
+            foreach (Point3d pt in oOther.Points)
                 if (!this.Points.Contains(pt)) return false;
-            }
             return true;
         }
     }

@@ -358,7 +358,6 @@ namespace braraVia.AutoCAD
                 if (IsArc && cl > 0)
                 {
                     Double alpha = Math.Atan(_Bulge) * 2;
-                    Double arc = alpha * 2;
                     return Math.Abs(cl / 2 / Math.Sin(alpha));
                 }
                 else

@@ -245,7 +245,7 @@ namespace braraVia.AutoCAD
             foreach (PlineSegment oSeg in lstOld)
             {
                 if (!oSeg.IsZeroLength)
-                    oSeg.GetSegments(reaAngDist).ForEach(oNew => Add(oNew as PlineSegment));
+                    oSeg.GetSegments(reaAngDist).ForEach(oNew => Add(oNew));
             }
             ReIndex();
         }
@@ -1044,14 +1044,14 @@ namespace braraVia.AutoCAD
                 var oSegs2 = new PlineSegmentCollection();
                 if (oSegStart.Segment.Id == oSegEnd.Segment.Id)
                 {
-                    bool bSwic = oSegStart.Parameter > oSegEnd.Parameter;
-                    if (bSwic)
+                    bool isSwapped = oSegStart.Parameter > oSegEnd.Parameter;
+                    if (isSwapped)
                     {
                         PointOnSegment3d oSegTemp = oSegStart;
                         oSegStart = oSegEnd;
                         oSegEnd = oSegTemp;
                     }
-                    if (bSwic)
+                    if (isSwapped)
                         oSegs1.Add(new PlineSegment(oSegEnd.Curve.Point, oSegStart.Curve.Point, oSegStart.Segment, 0));
                     else
                         oSegs1.Add(new PlineSegment(oSegStart.Curve.Point, oSegEnd.Curve.Point, oSegStart.Segment, 0));
@@ -1069,7 +1069,7 @@ namespace braraVia.AutoCAD
                     if (oSegStart.Parameter > oSegTmp.Id)
                         oSegs2.Add(new PlineSegment(oSegTmp.Start, oSegStart.Curve.Point, oSegTmp, 0));
 
-                    if (bSwic)
+                    if (isSwapped)
                         oSegs2.ReIndex();
                     else
                         oSegs2.Reverse();
@@ -1122,7 +1122,7 @@ namespace braraVia.AutoCAD
                     var _ed = Docs.CurrentEd;
                     double nOldSize = _ed.GetCurrentView().Height;
                     double nMeasure = 60.0;
-                    var oSysScript = Acap.Application.GetSystemVariable("OSMODE");
+                    var oOldOsmode = Acap.Application.GetSystemVariable("OSMODE");
                     Acap.Application.SetSystemVariable("OSMODE", 0);
                     var oViews = View.GetViewportNumbers();
                     var oMode = Acgi.TransientDrawingMode.DirectShortTerm;
@@ -1219,7 +1219,7 @@ namespace braraVia.AutoCAD
                         oTrMan.EraseTransient(oPolyBT, oViews);
                         oPolyAT.Dispose(); oPolyAT = null;
                         oPolyBT.Dispose(); oPolyBT = null;
-                        Acap.Application.SetSystemVariable("OSMODE", oSysScript);
+                        Acap.Application.SetSystemVariable("OSMODE", oOldOsmode);
                     }
                 }
             }
@@ -1229,9 +1229,9 @@ namespace braraVia.AutoCAD
                 var oSegStart = ClosestSegmentTo(ptStart);
                 var oSegEnd = ClosestSegmentTo(ptEnde);
 
-                bool bSwic = oSegStart.Parameter > oSegEnd.Parameter;
+                bool isSwapped = oSegStart.Parameter > oSegEnd.Parameter;
 
-                if (bSwic)
+                if (isSwapped)
                 {
                     PointOnSegment3d oSegTemp = oSegStart;
                     oSegStart = oSegEnd;
@@ -1251,7 +1251,7 @@ namespace braraVia.AutoCAD
                         oResult.Add(new PlineSegment(oSegTmp.Start, oSegEnd.Curve.Point, oSegTmp, 0));
                 }
 
-                if (bSwic)
+                if (isSwapped)
                     oResult.Reverse();
                 else
                     oResult.ReIndex();
@@ -1266,12 +1266,10 @@ namespace braraVia.AutoCAD
         public Point3dCollection GetVertices(double nAngle = 0.0)
         {
             var lstPoints = new Point3dCollection();
-            PlineSegment oSeg;
             if (nAngle == -1.0)
             {
-                foreach (var oSegItem in this)
+                foreach (var oSeg in this)
                 {
-                    oSeg = oSegItem;
                     if (!oSeg.IsZeroLength)
                         lstPoints.Add(oSeg.Start);
                 }
@@ -1282,9 +1280,8 @@ namespace braraVia.AutoCAD
             }
             else if (nAngle == -0.5)
             {
-                foreach (var oSegItem in this)
+                foreach (var oSeg in this)
                 {
-                    oSeg = oSegItem;
                     if (!oSeg.IsZeroLength)
                     {
                         lstPoints.Add(oSeg.Start);
@@ -1299,11 +1296,8 @@ namespace braraVia.AutoCAD
             }
             else
             {
-                foreach (var oSegItem in this)
-                {
-                    oSeg = oSegItem;
+                foreach (var oSeg in this)
                     lstPoints.Add(oSeg.Start);
-                }
                 if (!Empty && !Closed)
                     lstPoints.Add(Last.End);
             }
@@ -1339,7 +1333,7 @@ namespace braraVia.AutoCAD
         }
         public IEnumerable<PlineSegment> MeetsOrdinate(double nY)
         {
-            return this.Cast<PlineSegment>().Where(oSeg => oSeg.MeetsOrdinate(nY));
+            return this.Where(oSeg => oSeg.MeetsOrdinate(nY));
         }
         public void Move(Vector3d oVector)
         {

@@ -22,9 +22,9 @@ namespace braraVia.AutoCAD
 			Cross = 128
 			}
 
-		private static void AddToBlock( Transaction _tr, BlockTableRecord _btr, Database _db, Entity oEnt, bool doSetByBock = true )
+		private static void AddToBlock( Transaction _tr, BlockTableRecord _btr, Database _db, Entity oEnt, bool doSetByBlock = true )
 			{
-			if( doSetByBock ) SetByBlock( _db, oEnt );
+			if( doSetByBlock ) SetByBlock( _db, oEnt );
 			_btr.AppendEntity( oEnt );
 			_tr.AddNewlyCreatedDBObject( oEnt, true );
 			}
@@ -34,7 +34,7 @@ namespace braraVia.AutoCAD
 			ObjectId oLayer = _db.LayerZero;
 			ObjectId oByBlock = SymbolUtilityServices.GetLinetypeByBlockId( _db );
 			LineWeight lwByBlock = LineWeight.ByBlock;
-			Autodesk.AutoCAD.Colors.Transparency oTrasparency = new( Autodesk.AutoCAD.Colors.TransparencyMethod.ByBlock );
+			Autodesk.AutoCAD.Colors.Transparency oTransparency = new( Autodesk.AutoCAD.Colors.TransparencyMethod.ByBlock );
 
 			foreach( var oEnt in lstEnt )
 				{
@@ -42,7 +42,7 @@ namespace braraVia.AutoCAD
 				oEnt.LinetypeId = oByBlock;
 				oEnt.LineWeight = lwByBlock;
 				oEnt.ColorIndex = 0;
-				oEnt.Transparency = oTrasparency;
+				oEnt.Transparency = oTransparency;
 				_btr.AppendEntity( oEnt );
 				_tr.AddNewlyCreatedDBObject( oEnt, true );
 				}
@@ -81,7 +81,7 @@ namespace braraVia.AutoCAD
 			var oLayer = _db.LayerZero;
 			var oByBlock = SymbolUtilityServices.GetLinetypeByBlockId( _db );
 			var lwByBlock = LineWeight.ByBlock;
-			var oTrasparency = new Autodesk.AutoCAD.Colors.Transparency( Autodesk.AutoCAD.Colors.TransparencyMethod.ByBlock );
+			var oTransparency = new Autodesk.AutoCAD.Colors.Transparency( Autodesk.AutoCAD.Colors.TransparencyMethod.ByBlock );
 
 			foreach( var oEnt in lstEnt )
 				{
@@ -89,7 +89,7 @@ namespace braraVia.AutoCAD
 				oEnt.LinetypeId = oByBlock;
 				oEnt.LineWeight = lwByBlock;
 				oEnt.ColorIndex = 0;
-				oEnt.Transparency = oTrasparency;
+				oEnt.Transparency = oTransparency;
 				}
 			}
 

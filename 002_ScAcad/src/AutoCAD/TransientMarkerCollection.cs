@@ -420,7 +420,7 @@ namespace braraVia.AutoCAD
             /// <returns>The TransientMarker object</returns>
             public TransientMarker this[long nMarker]
             {
-                get { return (from oMarker in this.Cast<TransientMarker>() where oMarker.Id == nMarker select oMarker).FirstOrDefault(); }
+                get { return (from oMarker in this where oMarker.Id == nMarker select oMarker).FirstOrDefault(); }
             }
 
 
@@ -431,7 +431,7 @@ namespace braraVia.AutoCAD
             /// <returns>The TransientMarker object</returns>
             public TransientMarker this[BlockReference oBlock]
             {
-                get { return (from oMarker in this.Cast<TransientMarker>() where oMarker.HasBlock && oMarker.BlockReference.Equals(oBlock) select oMarker).FirstOrDefault(); }
+                get { return (from oMarker in this where oMarker.HasBlock && oMarker.BlockReference.Equals(oBlock) select oMarker).FirstOrDefault(); }
             }
 
 
@@ -442,7 +442,7 @@ namespace braraVia.AutoCAD
             /// <returns>The TransientMarker objects</returns>
             public List<TransientMarker> GetMarkers(string strTag)
             {
-                return (from oMarker in this.Cast<TransientMarker>() where oMarker.Tag == strTag select oMarker).ToList();
+                return (from oMarker in this where oMarker.Tag == strTag select oMarker).ToList();
             }
 
 
@@ -453,7 +453,7 @@ namespace braraVia.AutoCAD
             /// <returns>The TransientMarker objects</returns>
             public List<TransientMarker> GetMarkers(Point3d ptPoint)
             {
-                return (from oMarker in this.Cast<TransientMarker>() where oMarker.Position.IsEqualTo(ptPoint) select oMarker).ToList();
+                return (from oMarker in this where oMarker.Position.IsEqualTo(ptPoint) select oMarker).ToList();
             }
 
 
@@ -464,7 +464,7 @@ namespace braraVia.AutoCAD
             /// <returns>The TransientMarker objects</returns>
             public List<TransientMarker> GetMarkers(ObjectId nBlockDef)
             {
-                return (from oMarker in this.Cast<TransientMarker>() where oMarker.BlockDefinition == nBlockDef select oMarker).ToList();
+                return (from oMarker in this where oMarker.BlockDefinition == nBlockDef select oMarker).ToList();
             }
 
 
@@ -476,7 +476,7 @@ namespace braraVia.AutoCAD
             /// <returns>The TransientMarker objects</returns>
             public List<TransientMarker> GetMarkers(ObjectId nBlockDef, Point3d ptPoint)
             {
-                return (from oMarker in this.Cast<TransientMarker>() where oMarker.BlockDefinition == nBlockDef && oMarker.Position.IsEqualTo(ptPoint) select oMarker).ToList();
+                return (from oMarker in this where oMarker.BlockDefinition == nBlockDef && oMarker.Position.IsEqualTo(ptPoint) select oMarker).ToList();
             }
 
             #endregion

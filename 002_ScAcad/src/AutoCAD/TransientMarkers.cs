@@ -142,7 +142,7 @@ namespace braraVia.AutoCAD
         /// <returns>All markers</returns>
         public static List<long> GetMarkers(Document oDoc)
         {
-            return (from oMarker in Get(oDoc)?.Cast<TransientMarker>() ?? new List<TransientMarker>()
+            return (from oMarker in Get(oDoc) ?? new List<TransientMarker>()
                     select oMarker.Id).ToList();
         }
 
@@ -271,7 +271,6 @@ namespace braraVia.AutoCAD
         public static List<long> Add(Point3dCollection lstPoints, ObjectId nBlockDef, double nSize, double nRotation, int nACIColor, bool doAutoScale, string strTag = "", IntegerCollection oViews = null)
         {
             InitTransientManager();
-            Document oDoc = Docs.Get(nBlockDef);
             List<long> lstReturn = new List<long>();
 
             if (lstPoints.Count > 0)

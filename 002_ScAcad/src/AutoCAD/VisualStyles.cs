@@ -28,21 +28,21 @@ namespace braraVia.AutoCAD
       get
       {
         Hashtable hashtable = new Hashtable();
-        foreach (ReservedStringEnumType styleType in braraVia.AutoCAD.VisualStyles.VisualStyleTypes)
-          hashtable.Add((object) Autodesk.AutoCAD.Runtime.Utilities.GetReservedString(styleType, false), (object) Autodesk.AutoCAD.Runtime.Utilities.GetReservedString(styleType, true));
+        foreach (ReservedStringEnumType styleType in VisualStyleTypes)
+          hashtable.Add(Autodesk.AutoCAD.Runtime.Utilities.GetReservedString(styleType, false), Autodesk.AutoCAD.Runtime.Utilities.GetReservedString(styleType, true));
         return hashtable;
       }
     }
 
     public static System.Collections.Generic.List<string> ListNames(Database oDb = null, bool doListAll = false, bool doAsLocalName = false)
     {
-      if (oDb == (Database) null)
+      if (oDb == null)
         oDb = Docs.CurrentDb;
       System.Collections.Generic.List<string> lstVStyles = new System.Collections.Generic.List<string>();
       using (Transaction tr = Docs.NewTransactionIn(oDb))
       {
         DBObject dbObject = tr.GetObject(oDb.VisualStyleDictionaryId, OpenMode.ForRead);
-        if (dbObject != (DBObject) null)
+        if (dbObject != null)
         {
           if (dbObject is DBDictionary)
           {
@@ -50,17 +50,17 @@ namespace braraVia.AutoCAD
             int count = dbDictionary.Count;
             if (count > 0)
             {
-              Hashtable localNames = (Hashtable) null;
+              Hashtable localNames = null;
               if (doAsLocalName)
-                localNames = braraVia.AutoCAD.VisualStyles.VisualStyleNames;
+                localNames = VisualStyleNames;
               foreach (DBDictionaryEntry dictionaryEntry in dbDictionary)
               {
                 DBVisualStyle dbVisualStyle = tr.GetObject(dictionaryEntry.Value, OpenMode.ForRead) as DBVisualStyle;
-                if (dbVisualStyle != (DBVisualStyle) null)
+                if (dbVisualStyle != null)
                 {
                   string str = dictionaryEntry.Key;
                   if (doListAll || !dbVisualStyle.InternalUseOnly)
-                    lstVStyles.Add(!doAsLocalName || !localNames.ContainsKey((object) str) ? str : localNames[(object) str].ToString());
+                    lstVStyles.Add(!doAsLocalName || !localNames.ContainsKey(str) ? str : localNames[str].ToString());
                   dbVisualStyle.Dispose();
                 }
               }
@@ -73,7 +73,7 @@ namespace braraVia.AutoCAD
         tr.Dispose();
       }
       if (lstVStyles.Count > 0)
-        lstVStyles.Sort((Comparison<string>) ((strA, strB) => strA.ToUpper().CompareTo(strB.ToUpper())));
+        lstVStyles.Sort((strA, strB) => strA.ToUpper().CompareTo(strB.ToUpper()));
       return lstVStyles;
     }
   }

@@ -132,11 +132,11 @@ namespace braraVia.StadtCAD
         return new CleanupSettings()
         {
           _AngleOfArcSegments = 5.0,
-          _CleanUpDoubleSegments = (short) 1,
-          _CleanUpPolylines = (short) 1,
-          _CreateNewPolylines = (short) 0,
-          _ShowFinalResult = (short) 1,
-          _ShowResultOfEach = (short) 1,
+          _CleanUpDoubleSegments = 1,
+          _CleanUpPolylines = 1,
+          _CreateNewPolylines = 0,
+          _ShowFinalResult = 1,
+          _ShowResultOfEach = 1,
           _TolaranceDeviation = 0.0,
           _ToleranceChordToSpline = 0.01,
           _ToleranceDoubled = 0.01
@@ -149,25 +149,25 @@ namespace braraVia.StadtCAD
       get
       {
         CleanupSettings standard = CleanupSettings.Standard;
-        Document currentDoc = braraVia.AutoCAD.Docs.CurrentDoc;
+        Document currentDoc = Docs.CurrentDoc;
         Database database = currentDoc.Database;
         using (Transaction transaction = database.TransactionManager.StartTransaction())
         {
-          DBDictionary dbDictionary1 = transaction.GetObject(database.NamedObjectsDictionaryId, OpenMode.ForRead) as DBDictionary;
-          DBDictionary dbDictionary2 = braraVia.AutoCAD.ExtDic.GetOrCreateDictionary(transaction, dbDictionary1, "ScDbGlobals");
-          DBDictionary orCreateDictionary = braraVia.AutoCAD.ExtDic.GetOrCreateDictionary(transaction, dbDictionary2, "Global");
-          standard._AngleOfArcSegments = (double) braraVia.AutoCAD.ExtDic.GetFirstValue(transaction, orCreateDictionary, "ENT_CLEAN_ARC", (object) standard._AngleOfArcSegments);
-          standard._CleanUpDoubleSegments = (short) braraVia.AutoCAD.ExtDic.GetFirstValue(transaction, orCreateDictionary, "ENT_CLEAN_DBL", (object) standard._CleanUpDoubleSegments);
-          standard._CleanUpPolylines = (short) braraVia.AutoCAD.ExtDic.GetFirstValue(transaction, orCreateDictionary, "ENT_CLEAN_ID", (object) standard._CleanUpPolylines);
-          standard._CreateNewPolylines = (short) braraVia.AutoCAD.ExtDic.GetFirstValue(transaction, orCreateDictionary, "ENT_CLEAN_NEW", (object) standard._CreateNewPolylines);
-          standard._ShowFinalResult = (short) braraVia.AutoCAD.ExtDic.GetFirstValue(transaction, orCreateDictionary, "ENT_CLEAN_PRT", (object) standard._ShowFinalResult);
-          standard._ShowResultOfEach = (short) braraVia.AutoCAD.ExtDic.GetFirstValue(transaction, orCreateDictionary, "ENT_CLEAN_TXT", (object) standard._ShowResultOfEach);
-          standard._TolaranceDeviation = (double) braraVia.AutoCAD.ExtDic.GetFirstValue(transaction, orCreateDictionary, "ENT_CLEAN_ABW", (object) standard._TolaranceDeviation);
-          standard._ToleranceChordToSpline = (double) braraVia.AutoCAD.ExtDic.GetFirstValue(transaction, orCreateDictionary, "ENT_CLEAN_SPL", (object) standard._ToleranceChordToSpline);
-          standard._ToleranceDoubled = (double) braraVia.AutoCAD.ExtDic.GetFirstValue(transaction, orCreateDictionary, "ENT_CLEAN_TOL", (object) standard._ToleranceDoubled);
-          orCreateDictionary.Dispose();
-          dbDictionary2.Dispose();
-          dbDictionary1.Dispose();
+          DBDictionary oNamedObjects = transaction.GetObject(database.NamedObjectsDictionaryId, OpenMode.ForRead) as DBDictionary;
+          DBDictionary oScDbGlobals = ExtDic.GetOrCreateDictionary(transaction, oNamedObjects, "ScDbGlobals");
+          DBDictionary oGlobal = ExtDic.GetOrCreateDictionary(transaction, oScDbGlobals, "Global");
+          standard._AngleOfArcSegments = (double) ExtDic.GetFirstValue(transaction, oGlobal, "ENT_CLEAN_ARC", standard._AngleOfArcSegments);
+          standard._CleanUpDoubleSegments = (short) ExtDic.GetFirstValue(transaction, oGlobal, "ENT_CLEAN_DBL", standard._CleanUpDoubleSegments);
+          standard._CleanUpPolylines = (short) ExtDic.GetFirstValue(transaction, oGlobal, "ENT_CLEAN_ID", standard._CleanUpPolylines);
+          standard._CreateNewPolylines = (short) ExtDic.GetFirstValue(transaction, oGlobal, "ENT_CLEAN_NEW", standard._CreateNewPolylines);
+          standard._ShowFinalResult = (short) ExtDic.GetFirstValue(transaction, oGlobal, "ENT_CLEAN_PRT", standard._ShowFinalResult);
+          standard._ShowResultOfEach = (short) ExtDic.GetFirstValue(transaction, oGlobal, "ENT_CLEAN_TXT", standard._ShowResultOfEach);
+          standard._TolaranceDeviation = (double) ExtDic.GetFirstValue(transaction, oGlobal, "ENT_CLEAN_ABW", standard._TolaranceDeviation);
+          standard._ToleranceChordToSpline = (double) ExtDic.GetFirstValue(transaction, oGlobal, "ENT_CLEAN_SPL", standard._ToleranceChordToSpline);
+          standard._ToleranceDoubled = (double) ExtDic.GetFirstValue(transaction, oGlobal, "ENT_CLEAN_TOL", standard._ToleranceDoubled);
+          oGlobal.Dispose();
+          oScDbGlobals.Dispose();
+          oNamedObjects.Dispose();
           transaction.Commit();
           transaction.Dispose();
         }
@@ -177,22 +177,22 @@ namespace braraVia.StadtCAD
 
     public void Save()
     {
-      Document currentDoc = braraVia.AutoCAD.Docs.CurrentDoc;
+      Document currentDoc = Docs.CurrentDoc;
       Database database = currentDoc.Database;
       using (Transaction transaction = currentDoc.TransactionManager.StartTransaction())
       {
-        DBDictionary dbDictionary1 = transaction.GetObject(database.NamedObjectsDictionaryId, OpenMode.ForRead) as DBDictionary;
-        DBDictionary dbDictionary2 = braraVia.AutoCAD.ExtDic.GetOrCreateDictionary(transaction, dbDictionary1, "ScDbGlobals");
-        DBDictionary orCreateDictionary = braraVia.AutoCAD.ExtDic.GetOrCreateDictionary(transaction, dbDictionary2, "Global");
-        braraVia.AutoCAD.ExtDic.SetFirstValue(transaction, orCreateDictionary, "ENT_CLEAN_ARC", (object) this._AngleOfArcSegments);
-        braraVia.AutoCAD.ExtDic.SetFirstValue(transaction, orCreateDictionary, "ENT_CLEAN_DBL", (object) this._CleanUpDoubleSegments);
-        braraVia.AutoCAD.ExtDic.SetFirstValue(transaction, orCreateDictionary, "ENT_CLEAN_ID", (object) this._CleanUpPolylines);
-        braraVia.AutoCAD.ExtDic.SetFirstValue(transaction, orCreateDictionary, "ENT_CLEAN_NEW", (object) this._CreateNewPolylines);
-        braraVia.AutoCAD.ExtDic.SetFirstValue(transaction, orCreateDictionary, "ENT_CLEAN_PRT", (object) this._ShowFinalResult);
-        braraVia.AutoCAD.ExtDic.SetFirstValue(transaction, orCreateDictionary, "ENT_CLEAN_TXT", (object) this._ShowResultOfEach);
-        braraVia.AutoCAD.ExtDic.SetFirstValue(transaction, orCreateDictionary, "ENT_CLEAN_ABW", (object) this._TolaranceDeviation);
-        braraVia.AutoCAD.ExtDic.SetFirstValue(transaction, orCreateDictionary, "ENT_CLEAN_SPL", (object) this._ToleranceChordToSpline);
-        braraVia.AutoCAD.ExtDic.SetFirstValue(transaction, orCreateDictionary, "ENT_CLEAN_TOL", (object) this._ToleranceDoubled);
+        DBDictionary oNamedObjects = transaction.GetObject(database.NamedObjectsDictionaryId, OpenMode.ForRead) as DBDictionary;
+        DBDictionary oScDbGlobals = ExtDic.GetOrCreateDictionary(transaction, oNamedObjects, "ScDbGlobals");
+        DBDictionary oGlobal = ExtDic.GetOrCreateDictionary(transaction, oScDbGlobals, "Global");
+        ExtDic.SetFirstValue(transaction, oGlobal, "ENT_CLEAN_ARC", this._AngleOfArcSegments);
+        ExtDic.SetFirstValue(transaction, oGlobal, "ENT_CLEAN_DBL", this._CleanUpDoubleSegments);
+        ExtDic.SetFirstValue(transaction, oGlobal, "ENT_CLEAN_ID", this._CleanUpPolylines);
+        ExtDic.SetFirstValue(transaction, oGlobal, "ENT_CLEAN_NEW", this._CreateNewPolylines);
+        ExtDic.SetFirstValue(transaction, oGlobal, "ENT_CLEAN_PRT", this._ShowFinalResult);
+        ExtDic.SetFirstValue(transaction, oGlobal, "ENT_CLEAN_TXT", this._ShowResultOfEach);
+        ExtDic.SetFirstValue(transaction, oGlobal, "ENT_CLEAN_ABW", this._TolaranceDeviation);
+        ExtDic.SetFirstValue(transaction, oGlobal, "ENT_CLEAN_SPL", this._ToleranceChordToSpline);
+        ExtDic.SetFirstValue(transaction, oGlobal, "ENT_CLEAN_TOL", this._ToleranceDoubled);
         transaction.Commit();
         transaction.Dispose();
       }
