@@ -29,9 +29,9 @@ namespace braraVia.Controls
             {
                 // Aus Text alle numerischen Zeichen extrahieren ...
                 string numStr = "";
-                char[] validChars = strVal.ToCharArray();
+                char[] arrChars = strVal.ToCharArray();
 
-                foreach (char chr in validChars)
+                foreach (char chr in arrChars)
                 {
                     if (Char.IsNumber(chr))
                         numStr += chr;
