@@ -14,28 +14,28 @@ namespace braraVia
 
             string strDescription = ((AssemblyDescriptionAttribute)descriptionAttribute).Description;
 
-            Microsoft.Win32.RegistryKey hklm = Microsoft.Win32.Registry.CurrentUser;
-            Microsoft.Win32.RegistryKey hkXXX = hklm.OpenSubKey(strKeyName, true);
+            Microsoft.Win32.RegistryKey hkcu = Microsoft.Win32.Registry.CurrentUser;
+            Microsoft.Win32.RegistryKey hkApp = hkcu.OpenSubKey(strKeyName, true);
 
-            if (hkXXX == null)
-                hkXXX = hklm.CreateSubKey(strKeyName);
-            hkXXX.SetValue("Description", strDescription, Microsoft.Win32.RegistryValueKind.String);
-            hkXXX.SetValue("LOADER", oAssembly.Location);
-            hkXXX.SetValue("LOADCTRLS", 2, Microsoft.Win32.RegistryValueKind.DWord);
-            hkXXX.SetValue("MANAGED", 1, Microsoft.Win32.RegistryValueKind.DWord);
-            hkXXX.Close();
+            if (hkApp == null)
+                hkApp = hkcu.CreateSubKey(strKeyName);
+            hkApp.SetValue("Description", strDescription, Microsoft.Win32.RegistryValueKind.String);
+            hkApp.SetValue("LOADER", oAssembly.Location);
+            hkApp.SetValue("LOADCTRLS", 2, Microsoft.Win32.RegistryValueKind.DWord);
+            hkApp.SetValue("MANAGED", 1, Microsoft.Win32.RegistryValueKind.DWord);
+            hkApp.Close();
         }
 
         public static void DllUnRegister(Assembly oAssembly)
         {
-            Microsoft.Win32.RegistryKey hklm = Microsoft.Win32.Registry.CurrentUser;
+            Microsoft.Win32.RegistryKey hkcu = Microsoft.Win32.Registry.CurrentUser;
             string strAcadRegKey = AcadApp.AcadKey;
             string strApp = oAssembly.GetName().Name;
-            Microsoft.Win32.RegistryKey acadKey = hklm.OpenSubKey(strAcadRegKey + "\\Applications\\" + strApp);
+            Microsoft.Win32.RegistryKey acadKey = hkcu.OpenSubKey(strAcadRegKey + "\\Applications\\" + strApp);
             if (acadKey != null)
             {
                 acadKey.Close();
-                acadKey = hklm.OpenSubKey(strAcadRegKey + "\\Applications", true);
+                acadKey = hkcu.OpenSubKey(strAcadRegKey + "\\Applications", true);
                 try
                 {
                     acadKey.DeleteSubKey(strApp);
