@@ -232,8 +232,8 @@ namespace braraVia.Analyse
 
           string strLeg1;
           string strLeg2;
-          string pn;
-          string sn;
+          string strProfName;
+          string strObjName;
           foreach ( ScCode Data in lst )
           {
             acPm.MeterProgress();
@@ -248,7 +248,7 @@ namespace braraVia.Analyse
             if ( prof != null )
             {
               //... Profilname bekannt
-              pn = prof.Name;
+              strProfName = prof.Name;
 
               //... Profilattribute des Objekttypes ermitteln
               fields = ObjectManager.FieldsGet( Data.Prof, Data.Code, arrProfCodeFields );
@@ -266,23 +266,23 @@ namespace braraVia.Analyse
               }
 
               if ( obj.IsValid )
-                sn = obj.Name;
+                strObjName = obj.Name;
               else
-                sn = "Unbekanntes Objekt: " + Data.Code;
+                strObjName = "Unbekanntes Objekt: " + Data.Code;
             }
             else
             {
-              pn = "Unbekanntes Objektprofil: " + Data.Prof;
-              sn = "Unbekanntes Objekt: " + Data.Code;
+              strProfName = "Unbekanntes Objektprofil: " + Data.Prof;
+              strObjName = "Unbekanntes Objekt: " + Data.Code;
               strLeg1 = "";
               strLeg2 = "";
             }
 
             //... Datensatz bauen
             DBData.Add( "PROF_ID", Data.Prof );
-            DBData.Add( "PROF_NAME", pn );
+            DBData.Add( "PROF_NAME", strProfName );
             DBData.Add( "SC_ID", Data.Code );
-            DBData.Add( "SC_NAME", sn );
+            DBData.Add( "SC_NAME", strObjName );
             DBData.Add( "CODE_SC7", Data.Comb );
             DBData.Add( "TOPOL", obj.Topology );
             DBData.Add( "LEG1", strLeg1 );
@@ -342,15 +342,15 @@ namespace braraVia.Analyse
     public static string ExportOverlapTableName()
     {
       string strName = Path.GetFileNameWithoutExtension( AutoCAD.Docs.CurrentFile ).ToUpper();
-      string tn = "";
+      string strTable = "";
       foreach ( char c in strName.ToCharArray() )
       {
         if ( char.IsLetter( c ) || char.IsNumber( c ) )
-          tn = tn + c;
+          strTable = strTable + c;
         else
-          tn += "_";
+          strTable += "_";
       }
-      return Projects.GetDrawingDataDir( AutoCAD.Docs.CurrentFile ) + "OVL_" + tn + ".dbf";
+      return Projects.GetDrawingDataDir( AutoCAD.Docs.CurrentFile ) + "OVL_" + strTable + ".dbf";
     }
 
     public static string ExportOverlapTable( DataRecords lstData )

@@ -58,8 +58,7 @@ namespace braraVia.Analyse
 			if (strCurVarChannelProf != null && strCurVarChannelProf != "" && strCurVarChannelCode != null && strCurVarChannelCode != "")
 			{
 				DataRecord rsCurVarChannel = ObjectManager.FieldsGet(strCurVarChannelProf, strCurVarChannelCode, "INSEL_KENN", "FLAECHE");
-				DataRecord rsCurVar = rsCurVarChannel;
-				if (rsCurVarChannel != null && rsCurVar.Count == 2 && rsCurVar.ContainsKey("FLAECHE") && rsCurVar["FLAECHE"] != null && rsCurVar["FLAECHE"].ToString() != "1")
+				if (rsCurVarChannel != null && rsCurVarChannel.Count == 2 && rsCurVarChannel.ContainsKey("FLAECHE") && rsCurVarChannel["FLAECHE"] != null && rsCurVarChannel["FLAECHE"].ToString() != "1")
 				{
 					Int32 CurVarIslandType = ScObj.GetOvlType(oCurve);
 					if (intThisIslandType == 1)
@@ -198,13 +197,12 @@ namespace braraVia.Analyse
 						if (_Profile != null && _Profile != "" && _Code != null && _Code != "")
 						{
 							DataRecord rsOCurve = ObjectManager.FieldsGet(_Profile, _Code, "INSEL_KENN", "FLAECHE");
-							DataRecord rsOCurveO = rsOCurve;
-							if (rsOCurve != null && rsOCurveO.Count == 2 && rsOCurveO.ContainsKey("FLAECHE") && rsOCurveO["FLAECHE"] != null && rsOCurveO["FLAECHE"].ToString() != "1")
+							if (rsOCurve != null && rsOCurve.Count == 2 && rsOCurve.ContainsKey("FLAECHE") && rsOCurve["FLAECHE"] != null && rsOCurve["FLAECHE"].ToString() != "1")
 							{
 								_Islands = new ObjectIdCollection();
 								_Exclude = new ObjectIdCollection();
 								_Identic = new ObjectIdCollection();
-								_IslandType = braraVia.Common.Convert.ToInt(rsOCurveO["INSEL_KENN"]);
+								_IslandType = braraVia.Common.Convert.ToInt(rsOCurve["INSEL_KENN"]);
 								_ValidData = true;
 								DBObject oPline = null;
 								try
@@ -249,9 +247,8 @@ namespace braraVia.Analyse
 									{
 										PolygonAreaCollections hashAreas = new PolygonAreaCollections();
 										_AreaIslands = 0.0;
-										foreach (ObjectId oIsland in acSSPrompt.Value.GetObjectIds())
+										foreach (ObjectId oId in acSSPrompt.Value.GetObjectIds())
 										{
-											ObjectId oId = oIsland;
 											if (oId != oCurve.ObjectId)
 											{
 												Curve oChannel = oId.GetObject(OpenMode.ForRead) as Curve;
